@@ -1,6 +1,5 @@
 using Detour.Core.Constants;
 using Detour.Core.Localization;
-using Detour.Core.Networking;
 using Detour.Infrastructure;
 using Detour.Infrastructure.DependencyInjection;
 using Detour.Services.App;
@@ -160,7 +159,7 @@ public partial class App : System.Windows.Application
 
             // Started before the dialogs, so launches made while activation or onboarding is open
             // can still bring a window forward.
-            _ = _singleInstance.StartActivationListener(ActivateMainWindow);
+            _singleInstance.StartActivationListener(ActivateMainWindow);
 
             _services = ServiceConfigurator.Configure();
 
@@ -171,7 +170,7 @@ public partial class App : System.Windows.Application
             localization.ApplySavedLanguage();
 
             AppUpdateService.NormalizePendingUpdateState();
-            _ = _services.GetRequiredService<IThemeService>().ApplySavedTheme();
+            _services.GetRequiredService<IThemeService>().ApplySavedTheme();
 
             var licenseService = _services.GetRequiredService<ILicenseService>();
             var trialActivatedOnFirstLaunch = false;
@@ -214,8 +213,8 @@ public partial class App : System.Windows.Application
 
             mainWindow.Show();
             ShutdownMode = System.Windows.ShutdownMode.OnMainWindowClose;
-            _ = _services.GetRequiredService<ITrayIconService>().Initialize(mainWindow);
-            _ = _services.GetRequiredService<IGlobalHotkeyService>().Initialize(mainWindow);
+            _services.GetRequiredService<ITrayIconService>().Initialize(mainWindow);
+            _services.GetRequiredService<IGlobalHotkeyService>().Initialize(mainWindow);
             // Loaded priority delays the tour until the main window has finished layout.
             Dispatcher.BeginInvoke(
                 System.Windows.Threading.DispatcherPriority.Loaded,

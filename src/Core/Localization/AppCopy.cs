@@ -1,4 +1,3 @@
-using Detour.Core.Services;
 
 namespace Detour.Core.Localization;
 

@@ -1,5 +1,3 @@
-using Detour.Localization;
-using Detour.Models.Diagnostics;
 using Detour.Models.Zapret;
 
 namespace Detour.Models.App;

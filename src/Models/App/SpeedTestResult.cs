@@ -8,7 +8,7 @@ public sealed record SpeedTestResult(
     double? DownloadMbps,
     double? UploadMbps,
     bool Success,
-    string ErrorMessage);
+    string? ErrorMessage = null);
 
 /// <summary>
 /// DownloadBytes and UploadBytes are ints, so one transfer is capped at int.MaxValue bytes, about 2

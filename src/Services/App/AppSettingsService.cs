@@ -33,7 +33,7 @@ public sealed class AppSettingsService : IAppSettingsService
 
         if (!File.Exists(_settingsPath))
         {
-            _cached = new AppSettings();
+            _cached = new AppSettings { SettingsVersion = CurrentSettingsVersion };
             return _cached;
         }
 
@@ -81,7 +81,7 @@ public sealed class AppSettingsService : IAppSettingsService
             TryBackupCorruptSettings();
         }
 
-        _cached = new AppSettings();
+        _cached = new AppSettings { SettingsVersion = CurrentSettingsVersion };
         try
         {
             Save(_cached);

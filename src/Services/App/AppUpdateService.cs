@@ -248,7 +248,7 @@ public sealed class AppUpdateService : IAppUpdateService
                         packageUrl,
                         packageSha256,
                         signature,
-                        UpdateSigningPublicKey.PublicKeyPem,
+                        UpdateSigningPublicKey.Pem,
                         out var verifyError))
                 {
                     return new UpdateDownloadResult(false,

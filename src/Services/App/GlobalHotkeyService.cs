@@ -7,7 +7,6 @@ using Detour.Infrastructure.Wpf;
 using Detour.Models.App;
 using Detour.ViewModels;
 using Detour.ViewModels.Bypass;
-using Detour.Services.Interfaces;
 
 namespace Detour.Services.App;
 

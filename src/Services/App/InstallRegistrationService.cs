@@ -2,7 +2,6 @@ using System.Net.Http;
 using System.Net.Http.Json;
 using Detour.Core.Constants;
 using Detour.Core.Licensing;
-using Detour.Services.Interfaces;
 
 namespace Detour.Services.App;
 

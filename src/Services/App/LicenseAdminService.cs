@@ -1,6 +1,5 @@
 using Detour.Core.Licensing;
 using Detour.Models.App;
-using Detour.Services.Interfaces;
 
 namespace Detour.Services.App;
 

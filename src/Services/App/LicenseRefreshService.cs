@@ -1,7 +1,6 @@
 using Detour.Core.Constants;
 using Detour.Core.Localization;
 using Detour.Models.App;
-using Detour.Services.Interfaces;
 
 namespace Detour.Services.App;
 

@@ -181,7 +181,7 @@ public sealed class SpeedTestService : ISpeedTestService
                 pingMs,
                 downloadMbps,
                 uploadMbps,
-                IsSuccess: true);
+                Success: true);
         }
         catch (OperationCanceledException)
         {
@@ -189,7 +189,7 @@ public sealed class SpeedTestService : ISpeedTestService
         }
         catch (Exception ex)
         {
-            return new SpeedTestResult(null, null, null, IsSuccess: false, ex.Message);
+            return new SpeedTestResult(null, null, null, Success: false, ex.Message);
         }
     }
 
@@ -232,7 +232,7 @@ public sealed class SpeedTestService : ISpeedTestService
             pingMs,
             downloadMbps,
             uploadMbps,
-            IsSuccess: true);
+            Success: true);
     }
 
     private static async Task<double> MeasurePingAsync(SpeedTestServerDefinition server, CancellationToken cancellationToken)

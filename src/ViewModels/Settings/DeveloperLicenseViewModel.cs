@@ -9,6 +9,7 @@ using CommunityToolkit.Mvvm.Input;
 using Detour.Core.Localization;
 using Detour.Core.Licensing;
 using Detour.Infrastructure.Navigation;
+using Detour.Models.Admin;
 using Detour.Models.App;
 using Detour.Services.App;
 

@@ -1,7 +1,6 @@
 using System.Windows;
 using Detour.Models.Admin;
 using Detour.Services;
-using Detour.Services.Admin;
 
 namespace Detour.ViewModels.Settings;
 

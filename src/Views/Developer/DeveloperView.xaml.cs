@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Windows;
+using Detour.Models.Admin;
 using Detour.Models.App;
 using System.Windows.Controls;
 using Detour.ViewModels.Settings;

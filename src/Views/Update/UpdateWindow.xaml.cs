@@ -29,5 +29,5 @@ public partial class UpdateWindow
     /// caught here.
     /// </summary>
     private async void OnLoadedAsync(object sender, RoutedEventArgs e) =>
-        await _viewModel.CheckCommand.ExecuteAsync(null);
+        await _viewModel.RunStartupUpdateAsync();
 }

@@ -1,4 +1,4 @@
-namespace Detour.DeveloperAdmin.Models;
+namespace Detour.Models.Admin;
 
 /// <summary>Single user/install slot returned by the admin license API.</summary>
 public sealed class DeveloperLicenseUser

@@ -1,0 +1,9 @@
+namespace Detour.Models.App;
+
+public enum AppTheme
+{
+    Dark,
+    Light,
+    System,
+    Amoled
+}

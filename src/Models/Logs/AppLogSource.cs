@@ -1,0 +1,7 @@
+namespace Detour.Models.Logs;
+
+public enum AppLogSource
+{
+    Bypass,
+    Telegram
+}

@@ -1,0 +1,9 @@
+namespace Detour.Models;
+
+public enum SpeedTestPhase
+{
+    Ping,
+    Download,
+    Upload,
+    Complete
+}

@@ -1,0 +1,12 @@
+namespace Detour.Models.Zapret;
+
+public enum AutoPickServiceKind
+{
+    Discord,
+    YouTube,
+    Telegram,
+    Twitch,
+    GitHub,
+    Instagram,
+    WhatsApp
+}

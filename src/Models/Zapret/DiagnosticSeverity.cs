@@ -1,0 +1,8 @@
+namespace Detour.Models.Zapret;
+
+public enum DiagnosticSeverity
+{
+    Success,
+    Warning,
+    Error
+}

@@ -1,0 +1,9 @@
+namespace Detour.Models.Zapret;
+
+public enum GameFilterMode
+{
+    Disabled,
+    TcpAndUdp,
+    TcpOnly,
+    UdpOnly
+}

@@ -1,0 +1,8 @@
+namespace Detour.Models.Zapret;
+
+public enum IpsetFilterMode
+{
+    None,
+    Loaded,
+    Any
+}

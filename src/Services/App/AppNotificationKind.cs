@@ -1,0 +1,9 @@
+namespace Detour.Services.App;
+
+public enum AppNotificationKind
+{
+    Info,
+    Success,
+    Warning,
+    Error
+}

@@ -1,0 +1,6 @@
+namespace Detour.Services.App;
+
+public interface IBypassHealthMonitorService : IDisposable
+{
+    void Start();
+}

@@ -1,0 +1,6 @@
+namespace Detour.Services.App;
+
+public interface IBypassScheduleService : IDisposable
+{
+    void Start();
+}

@@ -1,0 +1,12 @@
+namespace Detour.Services.App;
+
+public interface IChangelogService
+{
+    bool ShouldShowChangelog();
+
+    ChangelogEntry? GetCurrentChangelog();
+
+    IReadOnlyList<ChangelogReleaseDisplay> GetReleaseHistory();
+
+    void MarkSeen();
+}
