@@ -15,7 +15,11 @@ public partial class SettingsView
         InitializeComponent();
     }
 
+    /// <summary>
+    /// Each click on the version text counts towards the developer unlock.
+    /// </summary>
     private void AppVersionText_OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
     {
+        (DataContext as SettingsViewModel)?.OnVersionClicked();
     }
 }
