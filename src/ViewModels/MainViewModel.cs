@@ -38,6 +38,8 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     [ObservableProperty] private string _appStatusLabel = AppCopy.Status.Idle;
     [ObservableProperty] private bool _isMiniMode;
     [ObservableProperty] private int _pageSlideDirection = 1;
+    [ObservableProperty] private string _pageTitle = string.Empty;
+    [ObservableProperty] private string _pageSubtitle = string.Empty;
 
     public event EventHandler<bool>? MiniModeChanged;
 
@@ -133,6 +135,8 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     private void OnNavigated(object? sender, NavigationChangedEventArgs e)
     {
         _currentSectionId = e.SectionId;
+        PageTitle = e.PageTitle;
+        PageSubtitle = e.PageSubtitle;
         var navSelectionId = e.SectionId == "stability" ? "home" : e.SectionId;
 
         foreach (var item in EnumerateNavigationItems())
@@ -197,6 +201,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         OnPropertyChanged(nameof(MinimizeToolTip));
         OnPropertyChanged(nameof(CloseToTrayToolTip));
         OnPropertyChanged(nameof(VersionLine));
+        (PageTitle, PageSubtitle) = AppCopy.GetPageCopy(_currentSectionId);
         RefreshAppStatus();
     }
 

@@ -113,6 +113,10 @@ public partial class MainWindow
 
         if (_viewModel.IsMiniMode)
         {
+            // ApplyMiniMode keeps the current size as the normal one, so it starts from the
+            // remembered normal size rather than the restored mini size.
+            Width = _normalWidth;
+            Height = _normalHeight;
             ApplyMiniMode(true);
         }
 

@@ -7,7 +7,7 @@ using WinFormsNotifyIcon = System.Windows.Forms.NotifyIcon;
 namespace Detour.Services.App;
 
 /// <summary>
-/// Shows an in-app toast while the main window is attached and not minimized, and a tray balloon
+/// Shows an in-app toast while the main window is attached, shown and not minimized, and a tray balloon
 /// otherwise. Nothing is shown when notifications are disabled in settings.
 /// </summary>
 public sealed class AppNotificationService : IAppNotificationService
@@ -70,7 +70,8 @@ public sealed class AppNotificationService : IAppNotificationService
         return _fallbackNotifyIcon is not null;
     }
 
-    private bool CanShowInAppToast() => _mainWindow is not null && _mainWindow.WindowState != WindowState.Minimized;
+    private bool CanShowInAppToast() =>
+        _mainWindow is not null && _mainWindow.IsVisible && _mainWindow.WindowState != WindowState.Minimized;
 }
 
 internal static class AppNotificationFallback
