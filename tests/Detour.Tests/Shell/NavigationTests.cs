@@ -10,7 +10,6 @@ using Detour.ViewModels;
 using Detour.ViewModels.AutoPick;
 using Detour.ViewModels.Home;
 using Detour.ViewModels.Shell;
-using Xunit;
 
 namespace Detour.Tests.Shell;
 
@@ -19,7 +18,7 @@ namespace Detour.Tests.Shell;
 /// page view model needs the whole container, so the provider hands out one bare instance per
 /// page type; the services MainViewModel only reads or subscribes to answer with empty values.
 /// </summary>
-public class NavigationTests
+public sealed class NavigationTests
 {
     private readonly MainViewModel _main;
 

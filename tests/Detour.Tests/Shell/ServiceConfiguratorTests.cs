@@ -1,5 +1,4 @@
 using System.Text.RegularExpressions;
-using Xunit;
 
 namespace Detour.Tests.Shell;
 
@@ -8,7 +7,7 @@ namespace Detour.Tests.Shell;
 /// constructors of the classes it registers, choosing each constructor the way the container does
 /// (the longest one whose parameters are all registered).
 /// </summary>
-public class ServiceConfiguratorTests
+public sealed class ServiceConfiguratorTests
 {
     [Fact(Skip = "until issue 9 integration")]
     public void EveryConstructorParameterOfEveryRegistrationIsRegistered()
