@@ -56,6 +56,19 @@ public static class FeatureCopy
             : "Trial bypass: ~{0} min left today";
     }
 
+    /// <summary>
+    /// Names and hints of the ISP presets on the Bypass page (ProviderProfileService).
+    /// </summary>
+    public static class Providers
+    {
+        public static string AnyName => Ru ? "Любой провайдер" : "Any provider";
+        public static string AnyHint => Ru ? "Общие стратегии, подходят большинству" : "General strategies that suit most providers";
+        public static string MgtsName => Ru ? "МГТС" : "MGTS";
+        public static string MgtsHint => Ru ? "Стратегии для оптики МГТС" : "Strategies for MGTS fibre";
+        public static string MobileName => Ru ? "Мобильный интернет" : "Mobile internet";
+        public static string MobileHint => Ru ? "Альтернативные стратегии для мобильных сетей" : "Alternative strategies for mobile networks";
+    }
+
     public static class Home
     {
         public static string LiveStatusTitle => Ru ? "Что чинит сейчас" : "What's working now";

@@ -86,6 +86,7 @@ public sealed partial class BypassViewModel : ObservableObject, IDisposable
     private string? _pickProgress;
 
     [ObservableProperty]
+    [NotifyCanExecuteChangedFor(nameof(CancelOperationCommand))]
     private bool _canCancelOperation;
 
     [ObservableProperty]
