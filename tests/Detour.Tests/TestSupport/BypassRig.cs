@@ -16,6 +16,12 @@ internal sealed class BypassRig : IDisposable
         Strategies = new ZapretStrategyService(new StrategyCatalogService(Paths), Settings, Paths);
         Arguments = new WinwsArgumentsBuilder(Paths, FilterModes, ExcludeList);
         Process = new WinwsProcessService(Paths, FileLog);
+        Status = new ZapretStatusService(Paths, Process);
+        // The licence and trial services are not reached on the paths the tests take: preflight
+        // stops at the missing winws.exe before its licence check, and the runner before the quota.
+        var preflight = new ZapretPreflightService(
+            Paths, Bootstrap, Status, new CurlAvailabilityService(), null!, new LegacyBypassCleanupService());
+        Runner = new ZapretRunnerService(preflight, Bootstrap, null!, Arguments, Process, Settings, Paths);
     }
 
     public TestDataFolder Data { get; } = new();
@@ -28,6 +34,8 @@ internal sealed class BypassRig : IDisposable
     public ZapretStrategyService Strategies { get; }
     public WinwsArgumentsBuilder Arguments { get; }
     public WinwsProcessService Process { get; }
+    public ZapretStatusService Status { get; }
+    public ZapretRunnerService Runner { get; }
 
     /// <summary>
     /// Puts stubs/winws/winws.exe where the program looks for winws.exe.

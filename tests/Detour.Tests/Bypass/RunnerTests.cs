@@ -1,0 +1,54 @@
+using Detour.Models.Zapret;
+using Detour.Services.App;
+using Detour.Services.Zapret;
+using Detour.Tests.TestSupport;
+
+namespace Detour.Tests.Bypass;
+
+public sealed class RunnerTests
+{
+    [Fact]
+    public async Task StartIsRefusedWhenTheBundleHasNoWinws()
+    {
+        using var rig = new BypassRig();
+        var general = rig.Strategies.GetStrategies().Single(s => s.Id == "general");
+
+        var error = await Assert.ThrowsAsync<PreflightException>(() => rig.Runner.StartBypassAsync(general));
+
+        var issue = Assert.Single(error.Issues);
+        Assert.True(issue.IsBlocking);
+        Assert.Equal("Компоненты", issue.Title);
+        Assert.True(File.Exists(rig.Paths.StrategiesCatalogFile));
+        Assert.False(rig.Process.IsManagedProcessRunning);
+        Assert.Null(rig.Settings.Get().LastStrategyId);
+    }
+
+    [Fact]
+    public async Task AutoStartDoesNothingWhileOffAndKeepsAFailedStartFromEscaping()
+    {
+        using var rig = new BypassRig();
+        var events = new EventHistoryService();
+        var autoStart = new BypassAutoStartService(
+            rig.Settings, rig.Status, rig.Strategies, new ProviderProfileService(), rig.Runner,
+            new StrategyHistoryService(rig.Settings), events);
+
+        await autoStart.TryAutoStartAsync();
+        Assert.Empty(events.GetRecent(10));
+        Assert.False(Directory.Exists(rig.Paths.BinDirectory));
+
+        rig.Settings.Update(s =>
+        {
+            s.AutoStartBypassOnLaunch = true;
+            s.SelectedProviderId = "mgts";
+        });
+        await autoStart.TryAutoStartAsync();
+
+        // The runner was reached: its preflight laid out the bundle, then refused the start.
+        Assert.True(Directory.Exists(rig.Paths.BinDirectory));
+        var entry = Assert.Single(events.GetRecent(10));
+        var refusal = await Assert.ThrowsAsync<PreflightException>(
+            () => rig.Runner.StartBypassAsync(rig.Strategies.GetStrategies()[0]));
+        Assert.Equal(refusal.Message, entry.Message);
+        Assert.Empty(rig.Settings.Get().StrategyHistory);
+    }
+}
