@@ -74,7 +74,6 @@ public static class ServiceConfigurator
             sp.GetRequiredService<Views.Onboarding.OnboardingWindow>());
         services.AddSingleton<IBypassHealthMonitorService, BypassHealthMonitorService>();
         services.AddSingleton<IWindowsAutostartService, WindowsAutostartService>();
-        services.AddSingleton<IWindowsActivationService, WindowsActivationService>();
         services.AddSingleton<IAppStatusNotifier, AppStatusNotifier>();
         services.AddSingleton<IAppNotificationService, AppNotificationService>();
         // These two, and StrategyCatalogService, are registered by concrete type, so consumers

@@ -44,7 +44,7 @@ public sealed partial class SettingsViewModel : ObservableObject, IDisposable
     private readonly IOnboardingFlowService _onboardingFlowService;
     private readonly AppTourViewModel _appTour;
     private readonly IDeveloperUnlockService _developerUnlockService;
-    private readonly ITrayIconService _trayIconService;
+    private readonly ISmartNotificationService _notifications;
 
     /// <summary>
     /// Set while values are loaded from settings, so that loading does not save them back or apply
@@ -113,7 +113,7 @@ public sealed partial class SettingsViewModel : ObservableObject, IDisposable
         IOnboardingFlowService onboardingFlowService,
         AppTourViewModel appTour,
         IDeveloperUnlockService developerUnlockService,
-        ITrayIconService trayIconService)
+        ISmartNotificationService notifications)
     {
         _settingsService = settingsService;
         _themeService = themeService;
@@ -135,7 +135,7 @@ public sealed partial class SettingsViewModel : ObservableObject, IDisposable
         _onboardingFlowService = onboardingFlowService;
         _appTour = appTour;
         _developerUnlockService = developerUnlockService;
-        _trayIconService = trayIconService;
+        _notifications = notifications;
 
         LoadSettings();
         BuildLocalizedLists();
@@ -284,8 +284,11 @@ public sealed partial class SettingsViewModel : ObservableObject, IDisposable
         }
     }
 
+    /// <summary>
+    /// Every result of this page is shown, so the "always" path of the notification service is used.
+    /// </summary>
     private void Notify(string message, AppNotificationKind kind = AppNotificationKind.Info) =>
-        _trayIconService.ShowNotification("Detour", message, kind);
+        _notifications.NotifyAlways("Detour", message, kind);
 
     partial void OnSelectedSectionChanged(SettingsSectionNavItem? value)
     {
