@@ -52,6 +52,8 @@ public sealed partial class SettingsViewModel : ObservableObject, IDisposable
     /// </summary>
     private bool _isLoading;
 
+    private IReadOnlyList<ChangelogReleaseDisplay> _releaseHistory = [];
+
     [ObservableProperty] private SettingsSectionNavItem? _selectedSection;
 
     [ObservableProperty] private bool _autoStartBypassOnLaunch;
@@ -164,13 +166,11 @@ public sealed partial class SettingsViewModel : ObservableObject, IDisposable
     public string MachineId => _licenseService.MachineId;
     public string AppVersionText => string.Format(AppCopy.Changelog.VersionLabel, AppVersion.Version);
 
-    public IReadOnlyList<ChangelogReleaseDisplay> ReleaseHistory { get; private set; } = [];
-
     /// <summary>
     /// Only the newest release until "Show all versions" is pressed.
     /// </summary>
     public IEnumerable<ChangelogReleaseDisplay> VisibleReleases =>
-        ShowAllReleases ? ReleaseHistory : ReleaseHistory.Take(1);
+        ShowAllReleases ? _releaseHistory : _releaseHistory.Take(1);
 
     public string ReleaseHistoryToggleLabel => ShowAllReleases ? Ui.ChangelogShowLess : Ui.ChangelogShowAll;
 
@@ -246,7 +246,7 @@ public sealed partial class SettingsViewModel : ObservableObject, IDisposable
             }
 
             SelectedSection = Sections.FirstOrDefault(s => s.Id == selectedId);
-            ReleaseHistory = _changelogService.GetReleaseHistory();
+            _releaseHistory = _changelogService.GetReleaseHistory();
         }
         finally
         {
@@ -257,7 +257,6 @@ public sealed partial class SettingsViewModel : ObservableObject, IDisposable
         OnPropertyChanged(nameof(LanguageOptions));
         OnPropertyChanged(nameof(GameFilterOptions));
         OnPropertyChanged(nameof(IpsetOptions));
-        OnPropertyChanged(nameof(ReleaseHistory));
         OnPropertyChanged(nameof(VisibleReleases));
     }
 
