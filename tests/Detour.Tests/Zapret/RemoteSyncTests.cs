@@ -1,5 +1,4 @@
 using Detour.Models.Zapret;
-using Detour.Services.App;
 using Detour.Services.Zapret;
 using Detour.Stubs.GitHub;
 using Detour.Tests.TestSupport;
@@ -13,16 +12,14 @@ public sealed class RemoteSyncTests : IAsyncLifetime
         + "--hostlist=\"%LISTS%list-general.txt\" --dpi-desync=fake --dpi-desync-fake-quic=\"%BIN%quic_initial.bin\" --new "
         + "--filter-tcp=443 --hostlist=\"%LISTS%list-general.txt\" --dpi-desync=multisplit --dpi-desync-split-pos=1";
 
-    private readonly TestDataFolder _data = new();
+    private readonly BypassRig _rig = new();
     private readonly string? _previousUrl = Environment.GetEnvironmentVariable("DETOUR_GITHUB_URL");
     private GitHubStub _github = null!;
-    private ZapretPaths _paths = null!;
-    private ZapretStrategyService _strategies = null!;
     private ZapretRemoteSyncService _sync = null!;
 
     public async Task InitializeAsync()
     {
-        _github = await GitHubStub.StartAsync(Path.Combine(_data.ConfigHome, "upstream"));
+        _github = await GitHubStub.StartAsync(Path.Combine(_rig.Data.ConfigHome, "upstream"));
         Environment.SetEnvironmentVariable("DETOUR_GITHUB_URL", _github.Url);
         WriteUpstream("general (FAKE TLS).bat", Batch(
             "--wf-tcp=80,443,%GameFilterTCP% --wf-udp=443,%GameFilterUDP% ^",
@@ -35,37 +32,40 @@ public sealed class RemoteSyncTests : IAsyncLifetime
         WriteUpstream("lists/ipset-all.txt", "162.159.128.0/19\n");
         WriteUpstream("bin/quic_initial.bin", "\u0001\u0002quic");
 
-        _paths = new ZapretPaths();
-        var catalog = new StrategyCatalogService(_paths);
-        _strategies = new ZapretStrategyService(catalog, new AppSettingsService(), _paths);
-        _sync = new ZapretRemoteSyncService(_paths, catalog, _strategies);
+        _sync = new ZapretRemoteSyncService(_rig.Paths, new StrategyCatalogService(_rig.Paths), _rig.Strategies);
     }
 
     public async Task DisposeAsync()
     {
         await _github.DisposeAsync();
         Environment.SetEnvironmentVariable("DETOUR_GITHUB_URL", _previousUrl);
-        _data.Dispose();
+        _rig.Dispose();
     }
 
     [Fact]
     public async Task FirstSyncAddsStrategiesListsAndFakesThatTheStrategyServiceThenLists()
     {
-        Assert.DoesNotContain(_strategies.GetStrategies(), s => s.Id == "general-fake-tls");
+        _rig.Bootstrap.EnsureInitialized();
+        Assert.DoesNotContain(_rig.Strategies.GetStrategies(), s => s.Id == "general-fake-tls");
 
         var result = await new ZapretListsUpdateService(_sync).UpdateListsAsync();
 
         Assert.False(result.AlreadyUpToDate);
         Assert.Equal((2, 0, 2, 1), (result.StrategiesAdded, result.StrategiesUpdated, result.ListsUpdated, result.BinsUpdated));
         Assert.Equal(5, result.Details.Count);
-        var strategies = _strategies.GetStrategies();
+        var strategies = _rig.Strategies.GetStrategies();
         var fakeTls = Assert.Single(strategies, s => s.Id == "general-fake-tls");
         Assert.Equal("general (FAKE TLS)", fakeTls.DisplayName);
         Assert.Equal(FakeTlsArguments, fakeTls.ArgumentsTemplate);
         Assert.Contains(strategies, s => s.Id == "discord");
         Assert.DoesNotContain(strategies, s => s.Id == "service");
-        Assert.Equal("discord.com\ndiscord.gg\n", File.ReadAllText(Path.Combine(_paths.ListsDirectory, "list-general.txt")));
-        Assert.True(File.Exists(Path.Combine(_paths.BinDirectory, "quic_initial.bin")));
+        Assert.Equal("discord.com\ndiscord.gg\n", File.ReadAllText(Path.Combine(_rig.Paths.ListsDirectory, "list-general.txt")));
+        Assert.True(File.Exists(Path.Combine(_rig.Paths.BinDirectory, "quic_initial.bin")));
+
+        // The next start's bootstrap keeps what the sync wrote.
+        new ZapretBootstrapService(_rig.Paths, _rig.ExcludeList).EnsureInitialized();
+        Assert.Equal("discord.com\ndiscord.gg\n", File.ReadAllText(Path.Combine(_rig.Paths.ListsDirectory, "list-general.txt")));
+        Assert.Contains(new StrategyCatalogService(_rig.Paths).LoadCatalog().Strategies, s => s.Id == "general-fake-tls");
     }
 
     [Fact]
@@ -95,29 +95,29 @@ public sealed class RemoteSyncTests : IAsyncLifetime
         var result = await _sync.SyncFromGitHubAsync();
 
         Assert.Equal((0, 1), (result.StrategiesAdded, result.StrategiesUpdated));
-        var discord = Assert.Single(_strategies.GetStrategies(), s => s.Id == "discord");
+        var discord = Assert.Single(_rig.Strategies.GetStrategies(), s => s.Id == "discord");
         Assert.EndsWith("--dpi-desync-repeats=6", discord.ArgumentsTemplate);
     }
 
     [Fact]
     public async Task IpSetListGoesAsideWhileTheModeKeepsTheRealListAside()
     {
-        var settings = new ZapretSettingsService(_paths);
+        var settings = _rig.FilterModes;
         settings.SetIpsetMode(IpsetFilterMode.Any);
 
         await _sync.SyncFromGitHubAsync();
 
         Assert.Equal(IpsetFilterMode.Any, settings.GetIpsetMode());
-        Assert.Equal(string.Empty, File.ReadAllText(_paths.IpsetAllFile));
+        Assert.Equal(string.Empty, File.ReadAllText(_rig.Paths.IpsetAllFile));
         settings.SetIpsetMode(IpsetFilterMode.Loaded);
-        Assert.Equal("162.159.128.0/19\n", File.ReadAllText(_paths.IpsetAllFile));
+        Assert.Equal("162.159.128.0/19\n", File.ReadAllText(_rig.Paths.IpsetAllFile));
     }
 
     [Fact]
     public async Task StartupSyncRunsOnceInAWhile()
     {
         await _sync.SyncOnStartupAsync();
-        var list = Path.Combine(_paths.ListsDirectory, "list-general.txt");
+        var list = Path.Combine(_rig.Paths.ListsDirectory, "list-general.txt");
         Assert.Equal("discord.com\ndiscord.gg\n", File.ReadAllText(list));
 
         WriteUpstream("lists/list-general.txt", "discord.media\n");
@@ -129,16 +129,16 @@ public sealed class RemoteSyncTests : IAsyncLifetime
     [Fact]
     public async Task UnreachableSourceGivesTheOfflineErrorAndLeavesTheFiles()
     {
-        var list = Path.Combine(_paths.ListsDirectory, "list-general.txt");
-        Directory.CreateDirectory(_paths.ListsDirectory);
-        File.WriteAllText(list, "local.example\n");
+        _rig.Bootstrap.EnsureInitialized();
+        var list = Path.Combine(_rig.Paths.ListsDirectory, "list-general.txt");
+        var (listBefore, catalogBefore) = (File.ReadAllText(list), File.ReadAllText(_rig.Paths.StrategiesCatalogFile));
         await _github.DisposeAsync();
 
         await Assert.ThrowsAsync<HttpRequestException>(() => new ZapretListsUpdateService(_sync).UpdateListsAsync());
         await _sync.SyncOnStartupAsync();
 
-        Assert.Equal("local.example\n", File.ReadAllText(list));
-        Assert.False(File.Exists(_paths.StrategiesCatalogFile));
+        Assert.Equal(listBefore, File.ReadAllText(list));
+        Assert.Equal(catalogBefore, File.ReadAllText(_rig.Paths.StrategiesCatalogFile));
     }
 
     private static string Batch(params string[] winwsLines) =>
