@@ -41,8 +41,9 @@ internal sealed class TelegramProxyServer
             ep = new IPEndPoint(IPAddress.Any, config.Port);
         }
 
-        _listener = new TcpListener(ep);
-        _listener.Start();
+        var listener = new TcpListener(ep);
+        listener.Start();
+        _listener = listener;
         _log($"[Detour] Telegram-прокси слушает {config.Host}:{config.Port}");
         // Fire-and-forget; accept errors are logged inside the loop and never reach the caller.
         _ = AcceptLoopAsync(config, _cts.Token);

@@ -1,0 +1,5 @@
+namespace Detour.Services.Telegram;
+
+public sealed class TelegramProxyPaths : ITelegramProxyPaths
+{
+}
