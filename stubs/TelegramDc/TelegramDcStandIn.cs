@@ -75,16 +75,22 @@ public sealed class TelegramDcStandIn : IDisposable
             using (decrypt)
             using (encrypt)
             {
-                var plainInit = decrypt.Apply(init);
-                if (!ProtoTags.Contains(BitConverter.ToUInt32(plainInit, 56)))
+                var tag = BitConverter.ToUInt32(decrypt.Apply(init), 56);
+                if (!ProtoTags.Contains(tag))
                 {
                     return;
                 }
 
+                // Each frame must carry whole transport packets; a cut packet ends the connection.
                 while (await ReceiveAsync(socket) is { } message)
                 {
-                    var echoed = encrypt.Apply(decrypt.Apply(message));
-                    await socket.SendAsync(echoed, WebSocketMessageType.Binary, true, _cts.Token);
+                    var plain = decrypt.Apply(message);
+                    if (!HoldsWholePackets(plain, tag))
+                    {
+                        return;
+                    }
+
+                    await socket.SendAsync(encrypt.Apply(plain), WebSocketMessageType.Binary, true, _cts.Token);
                 }
             }
         }
@@ -92,6 +98,35 @@ public sealed class TelegramDcStandIn : IDisposable
         {
             // The client went away.
         }
+    }
+
+    /// <summary>
+    /// Abridged packets start with a length in 4-byte words (0x7F: three more length bytes), the
+    /// intermediate ones with a 4-byte byte count; the top bit is the quick-ack flag.
+    /// </summary>
+    private static bool HoldsWholePackets(byte[] plain, uint tag)
+    {
+        var offset = 0L;
+        while (offset < plain.Length)
+        {
+            var at = (int)offset;
+            if (tag == 0xEFEFEFEF && (plain[at] & 0x7F) < 0x7F)
+            {
+                offset += 1 + (plain[at] & 0x7F) * 4;
+            }
+            else if (at + 4 > plain.Length)
+            {
+                return false;
+            }
+            else
+            {
+                offset += tag == 0xEFEFEFEF
+                    ? 4 + (plain[at + 1] | plain[at + 2] << 8 | plain[at + 3] << 16) * 4L
+                    : 4 + (BitConverter.ToUInt32(plain, at) & 0x7FFFFFFF);
+            }
+        }
+
+        return offset == plain.Length;
     }
 
     /// <summary>Answers GET /apiws with 101 and anything else with 404.</summary>

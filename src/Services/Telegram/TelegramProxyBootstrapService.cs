@@ -22,10 +22,19 @@ public sealed class TelegramProxyBootstrapService : ITelegramProxyBootstrapServi
         try
         {
             var stored = _settingsService.Get();
-            if (string.IsNullOrWhiteSpace(stored.TelegramProxySecret) || stored.TelegramProxyPort == 0)
+            if (!string.IsNullOrWhiteSpace(stored.TelegramProxySecret) && stored.TelegramProxyPort != 0)
             {
-                _settingsService.Save(TelegramProxyLinkService.EnsureTelegramSettings(stored));
+                return;
             }
+
+            // Filled into the cached settings rather than saving the copy, which would drop a
+            // change the UI thread makes meanwhile.
+            var ensured = TelegramProxyLinkService.EnsureTelegramSettings(stored);
+            _settingsService.Update(s =>
+            {
+                s.TelegramProxySecret = ensured.TelegramProxySecret;
+                s.TelegramProxyPort = ensured.TelegramProxyPort;
+            });
         }
         catch (Exception ex)
         {

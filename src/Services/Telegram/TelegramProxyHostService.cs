@@ -1,20 +1,24 @@
+using Detour.Services.App;
 using Detour.Services.Telegram.Proxy;
 
 namespace Detour.Services.Telegram;
 
 /// <summary>
 /// Runs <see cref="TelegramProxyServer"/> in-process and keeps its log: each line is timestamped,
-/// the last 1000 stay in memory for the Logs page, and LogReceived announces it.
+/// the last 1000 stay in memory for the Logs page, it goes to the file log channel "telegram", and
+/// LogReceived announces it.
 /// </summary>
 public sealed class TelegramProxyHostService : ITelegramProxyHostService
 {
     private const int MaxLogLines = 1000;
 
+    private readonly IFileLogService _fileLog;
     private readonly TelegramProxyServer _server;
     private readonly Queue<string> _logs = new();
 
-    public TelegramProxyHostService()
+    public TelegramProxyHostService(IFileLogService fileLog)
     {
+        _fileLog = fileLog;
         _server = new TelegramProxyServer(AppendLog);
     }
 
@@ -48,6 +52,7 @@ public sealed class TelegramProxyHostService : ITelegramProxyHostService
             }
         }
 
+        _fileLog.Append("telegram", line);
         LogReceived?.Invoke(this, stamped);
     }
 

@@ -34,7 +34,7 @@ internal static class MtProtoHandshake
         }
 
         var dc = BinaryPrimitives.ReadInt16LittleEndian(plain.AsSpan(60));
-        return new MtProtoHandshakeResult(Math.Abs(dc), dc < 0, protoInt, preKeyIv);
+        return new MtProtoHandshakeResult(Math.Abs((int)dc), dc < 0, protoInt, preKeyIv);
     }
 
     public static byte[] GetProtoTag(uint protoInt)
