@@ -215,7 +215,7 @@ public sealed class LicenseService : ILicenseService
         var localOk = ActivationCodeCodec.TryValidate(
             code,
             MachineFingerprint.CurrentHash,
-            out var grant,
+            out LicenseGrant? grant,
             out var normalizedCode,
             out var localReason);
 
@@ -238,6 +238,9 @@ public sealed class LicenseService : ILicenseService
                 return new LicenseActivationResult(true, remoteMessage, PublishAndGetStatus());
             }
 
+            // A code the server did not take waits in the sync queue, which re-sends it until the
+            // server accepts it or refuses it for good.
+            _sync.Enqueue(code);
             if (remote is { Success: false })
             {
                 return new LicenseActivationResult(

@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Controls;
 using Detour.ViewModels.Settings;
 
 namespace Detour.Views.Developer;
@@ -16,6 +17,12 @@ public partial class DeveloperUnlockWindow
             Close();
         };
     }
+
+    /// <summary>
+    /// PasswordBox.Password can't be bound, so each change is copied to the view model.
+    /// </summary>
+    private void PasswordBox_OnPasswordChanged(object sender, RoutedEventArgs e) =>
+        ((DeveloperUnlockViewModel)DataContext).Password = ((PasswordBox)sender).Password;
 
     private void CloseButton_Click(object sender, RoutedEventArgs e)
     {
