@@ -13,6 +13,16 @@ public static class ServerConstants
     public static bool IsConfigured => BaseUrl.Length > 0;
 
     public static readonly string LicenseRegisterUrl = Url("/license/register");
+    public static readonly string LicenseActivateUrl = Url("/license/activate");
+    public static readonly string LicenseStatusUrl = Url("/license/status");
+    /// <summary>
+    /// The admin API (users, stats, revoke, issue, code generation); each call adds its own path.
+    /// </summary>
+    public static readonly string AdminApiUrl = Url("/admin");
+    /// <summary>
+    /// Leads to the Telegram bot that binds and renews a machine, given its ID as ?start=.
+    /// </summary>
+    public static readonly string TelegramBotUrl = Url("/bot");
     public static readonly string UpdateManifestUrl = Url("/updates/manifest.json");
     /// <summary>
     /// Its host is the only one update packages may be downloaded from.
