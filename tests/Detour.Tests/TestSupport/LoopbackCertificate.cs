@@ -8,7 +8,8 @@ namespace Detour.Tests.TestSupport;
 /// A self-signed TLS certificate for the tests' loopback servers, with names for localhost,
 /// 127.0.0.1 and any extra host names or IPs given. It is trusted through the current user's Root
 /// store, which .NET on Linux honours, so the program's own HttpClients accept it; the store entry is
-/// removed when the test process exits. The key exists only in memory.
+/// removed when the test process exits. The key exists only in memory. Each certificate has its own
+/// subject, so a chain is never built from another test certificate that shares its name.
 /// </summary>
 public static class LoopbackCertificate
 {
@@ -19,7 +20,7 @@ public static class LoopbackCertificate
     public static X509Certificate2 Create(params string[] extraNames)
     {
         using var key = RSA.Create(2048);
-        var request = new CertificateRequest("CN=Detour tests loopback", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        var request = new CertificateRequest($"CN=Detour tests loopback {Guid.NewGuid():N}", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
         var names = new SubjectAlternativeNameBuilder();
         names.AddDnsName("localhost");
         names.AddIpAddress(IPAddress.Loopback);
