@@ -96,6 +96,43 @@ public static class FeatureCopy
         public static string DisableIpv6Action => Ru ? "Отключить IPv6" : "Disable IPv6";
         public static string SetDnsAction => Ru ? "Поставить DNS 1.1.1.1" : "Set DNS 1.1.1.1";
         public static string OpenLicense => Ru ? "Подписка" : "Subscription";
+
+        public static string LicenseTitle => Ru ? "Нужна подписка" : "Subscription needed";
+        public static string LicenseText => Ru
+            ? "Пробный период или подписка закончились, либо исчерпан дневной лимит. Активируйте подписку."
+            : "The trial or subscription has ended, or today's trial time is used up. Activate a subscription.";
+        public static string AdminTitle => Ru ? "Нужны права администратора" : "Administrator rights needed";
+        public static string AdminText => Ru
+            ? "Драйверу обхода нужны права администратора: закройте Detour и запустите его «От имени администратора»."
+            : "The bypass driver needs administrator rights: close Detour and start it with \"Run as administrator\".";
+        public static string DriverTitle => Ru ? "Драйвер WinDivert не работает" : "WinDivert driver is not working";
+        public static string DriverText => Ru
+            ? "Антивирус мог удалить WinDivert64.sys, или остановлена служба BFE. Верните файл из карантина, включите службу и повторите."
+            : "An antivirus may have removed WinDivert64.sys, or the BFE service is stopped. Restore the file from quarantine, start the service and try again.";
+        public static string ConflictTitle => Ru ? "Мешает другая служба" : "Another service is in the way";
+        public static string ConflictText => Ru
+            ? "Драйвер занят службой Windows (фоновой службой Detour или другим обходом DPI). Удалите её в настройках и запустите снова."
+            : "A Windows service (Detour's background service or another DPI bypass) holds the driver. Remove it in Settings and start again.";
+        public static string CurlTitle => Ru ? "Нет curl.exe" : "curl.exe is missing";
+        public static string CurlText => Ru
+            ? "Проверкам нужен curl.exe (есть в Windows 10 1803+). Установите curl или добавьте его в PATH."
+            : "The checks need curl.exe (built into Windows 10 1803+). Install curl or add it to PATH.";
+        public static string StrategyTitle => Ru ? "Сайты всё ещё не открываются" : "Sites still don't open";
+        public static string StrategyText => Ru
+            ? "Запустите умную настройку или автоподбор: они пробуют стратегии по очереди и оставляют рабочую."
+            : "Run Smart setup or auto-pick: they try the strategies one by one and keep one that works.";
+        public static string Ipv6Title => Ru ? "Работает, потом пропадает" : "Works, then drops";
+        public static string Ipv6Text => Ru
+            ? "Часть трафика может идти по IPv6 в обход стратегии. Отключите IPv6 и проверьте снова."
+            : "Some traffic may go over IPv6 past the strategy. Disable IPv6 and check again.";
+        public static string DnsTitle => Ru ? "Сайт не находится" : "A site doesn't resolve";
+        public static string DnsText => Ru
+            ? "DNS провайдера может отдавать заглушку. Поставьте DNS 1.1.1.1 и сбросьте кэш DNS."
+            : "The provider's DNS may return a block page address. Set DNS 1.1.1.1 and flush the DNS cache.";
+        public static string DiagnosticsTitle => Ru ? "Непонятно, что не так" : "Not sure what's wrong";
+        public static string DiagnosticsText => Ru
+            ? "Запустите диагностику: она проверит драйвер, службы, прокси, DNS и доступность сайтов."
+            : "Run the diagnostics: they check the driver, services, proxy, DNS and each site's reachability.";
     }
 }
 

@@ -69,7 +69,7 @@ public sealed class CurlAvailabilityService : ICurlAvailabilityService
         StatusMessage = "curl.exe не найден. Установите curl (Windows 10 1803+) или добавьте в PATH.";
     }
 
-    private static string? FindCurlPath()
+    internal static string? FindCurlPath()
     {
         // System32 is checked first, then each PATH entry in order; the first match wins.
         var system32 = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), "curl.exe");

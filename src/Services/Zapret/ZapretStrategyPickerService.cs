@@ -65,7 +65,7 @@ public sealed class ZapretStrategyPickerService : IZapretStrategyPickerService
         var benchmarks = new List<StrategyBenchmarkResult>();
         // Captured before any strategy runs. It is restored only when no working strategy is
         // found.
-        var snapshot = WinwsSnapshotHelper.Capture();
+        var snapshot = WinwsSnapshotHelper.Capture(_processService, _appSettingsService, _strategyService);
         var targets = AutoPickTargetCatalog.ResolveTargets(options);
         var processWait = options.FastMode ? FastProcessWait : StandardProcessWait;
         var warmup = options.FastMode ? FastWarmup : StandardWarmup;
@@ -181,7 +181,7 @@ public sealed class ZapretStrategyPickerService : IZapretStrategyPickerService
         if (best is null)
         {
             await _runnerService.StopBypassAsync(cancellationToken);
-            WinwsSnapshotHelper.Restore(snapshot);
+            await WinwsSnapshotHelper.RestoreAsync(snapshot, _runnerService, _appSettingsService);
             log.Add("Рабочая стратегия не найдена.");
             progress?.Report(new AutoPickProgress("Рабочая стратегия не найдена.", index, strategies.Count, null));
             return new StrategyPickResult(null, null, benchmarks, log);

@@ -1,0 +1,3 @@
+namespace Detour.Services.App;
+
+public sealed record NetworkTuneResult(bool Success, string Message);
