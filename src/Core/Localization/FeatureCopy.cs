@@ -105,10 +105,10 @@ public static class FeatureCopy
         public static string AdminText => Ru
             ? "Драйверу обхода нужны права администратора: закройте Detour и запустите его «От имени администратора»."
             : "The bypass driver needs administrator rights: close Detour and start it with \"Run as administrator\".";
-        public static string DriverTitle => Ru ? "Драйвер WinDivert не работает" : "WinDivert driver is not working";
+        public static string DriverTitle => Ru ? "Файлы обхода или драйвер не работают" : "Bypass files or driver not working";
         public static string DriverText => Ru
-            ? "Антивирус мог удалить WinDivert64.sys, или остановлена служба BFE. Верните файл из карантина, включите службу и повторите."
-            : "An antivirus may have removed WinDivert64.sys, or the BFE service is stopped. Restore the file from quarantine, start the service and try again.";
+            ? "Антивирус мог удалить winws.exe или WinDivert64.sys, или остановлена служба BFE. Верните файлы из карантина, включите службу и перезапустите Detour."
+            : "An antivirus may have removed winws.exe or WinDivert64.sys, or the BFE service is stopped. Restore the files from quarantine, start the service and restart Detour.";
         public static string ConflictTitle => Ru ? "Мешает другая служба" : "Another service is in the way";
         public static string ConflictText => Ru
             ? "Драйвер занят службой Windows (фоновой службой Detour или другим обходом DPI). Удалите её в настройках и запустите снова."

@@ -16,7 +16,7 @@ public sealed class ErrorGuideService : IErrorGuideService
             return new(E.LicenseTitle, E.LicenseText, E.OpenLicense);
         if (Has("administrator", "администратор"))
             return new(E.AdminTitle, E.AdminText, null);
-        if (Has("WinDivert", "BFE", "Base Filtering"))
+        if (Has("WinDivert", "BFE", "Base Filtering", "Компоненты"))
             return new(E.DriverTitle, E.DriverText, E.OpenDiagnostics);
         if (Has("Конфликт", "Фоновая служба", "conflict"))
             return new(E.ConflictTitle, E.ConflictText, null);

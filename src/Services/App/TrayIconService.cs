@@ -380,7 +380,7 @@ public sealed class TrayIconService : ITrayIconService, IDisposable
         {
             ShowNotification("Detour", AppCopy.Tray.SmartSetupStarted);
             var result = await _quickFixService.RunAsync();
-            ShowNotification("Detour", result.Summary, AppNotificationKind.Success);
+            ShowNotification("Detour", result.Summary, result.Success ? AppNotificationKind.Success : AppNotificationKind.Warning);
         }
         catch (Exception ex)
         {

@@ -18,6 +18,13 @@ namespace Detour.Services.Zapret;
 /// </summary>
 public sealed class ZapretDiagnosticsService : IZapretDiagnosticsService
 {
+    /// <summary>
+    /// Google's public DNS over IPv6, unless DETOUR_IPV6_PROBE names another address (the tests
+    /// point it at this machine).
+    /// </summary>
+    private static IPAddress Ipv6ProbeAddress =>
+        IPAddress.Parse(Environment.GetEnvironmentVariable("DETOUR_IPV6_PROBE") ?? "2001:4860:4860::8888");
+
     private readonly IZapretPaths _paths;
     private readonly IZapretStatusService _statusService;
     private readonly IZapretConnectivityService _connectivityService;
@@ -260,7 +267,7 @@ public sealed class ZapretDiagnosticsService : IZapretDiagnosticsService
             // Synchronous ping with a 3000 ms timeout, so this check can block for up to 3 s. A
             // working IPv6 is still a warning, because the message offers disabling it if problems
             // occur.
-            var reply = ping.Send(IPAddress.Parse("2001:4860:4860::8888"), 3000);
+            var reply = ping.Send(Ipv6ProbeAddress, 3000);
             if (reply.Status == IPStatus.Success)
             {
                 return new DiagnosticCheckResult(

@@ -63,7 +63,7 @@ public sealed partial class DiagnosticsViewModel : ObservableObject, IDisposable
     [ObservableProperty] private bool _isRunning;
     [ObservableProperty] private bool _hasResults;
     [ObservableProperty] private string? _runProgress;
-    [ObservableProperty] private bool _canCancelOperation;
+    [ObservableProperty, NotifyCanExecuteChangedFor(nameof(CancelOperationCommand))] private bool _canCancelOperation;
     [ObservableProperty] private string? _tuneStatus;
 
     [RelayCommand(CanExecute = nameof(CanRun))]
@@ -218,7 +218,7 @@ public sealed partial class DiagnosticsViewModel : ObservableObject, IDisposable
         }
     }
 
-    private string BuildReportText()
+    internal string BuildReportText()
     {
         var sb = new StringBuilder();
         sb.AppendLine(AppCopy.Diagnostics.ReportHeader);

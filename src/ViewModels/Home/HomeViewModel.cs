@@ -77,6 +77,7 @@ public sealed partial class HomeViewModel : ObservableObject, IDisposable
     private string? _operationProgress;
 
     [ObservableProperty]
+    [NotifyCanExecuteChangedFor(nameof(CancelOperationCommand))]
     private bool _canCancelOperation;
 
     [ObservableProperty]
