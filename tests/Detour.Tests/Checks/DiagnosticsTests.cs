@@ -1,0 +1,36 @@
+using Detour.Models.Zapret;
+using Detour.Services.App;
+using Detour.ViewModels.Diagnostics;
+
+namespace Detour.Tests.Checks;
+
+public sealed class DiagnosticsTests
+{
+    [Fact]
+    public async Task DiagnosticsReportTheirRowsInOrderAndAsAReport()
+    {
+        using var rig = new ChecksRig();
+        var rows = new List<DiagnosticCheckResult>();
+
+        var results = await rig.Diagnostics.RunChecksAsync(progress: new SyncProgress<DiagnosticCheckResult>(rows.Add));
+
+        string[] local =
+        [
+            "curl.exe", "Компоненты обхода", "Обход DPI", "WinDivert", "Base Filtering Engine", "Системный прокси",
+            "TCP timestamps", "IPv6", "DNS-серверы", "VPN / туннели", "DNS over HTTPS", "Adguard", "Конфликтующие службы",
+        ];
+        Assert.Equal(results, rows);
+        Assert.Equal([.. local, .. rig.Connectivity.GetTargets().Select(t => "Доступ: " + t.Name)], rows.Select(r => r.Title));
+        Assert.Equal(DiagnosticSeverity.Success, rows[0].Severity);
+        Assert.Equal(DiagnosticSeverity.Error, rows[1].Severity);
+        // Every site probe went to the closed loopback proxy, so none is reachable.
+        Assert.All(rows.Skip(local.Length), r => Assert.Equal(DiagnosticSeverity.Error, r.Severity));
+
+        // The tray is not reached while only the report is built.
+        var page = new DiagnosticsViewModel(rig.Diagnostics, null!, new LocalizationService(rig.Bypass.Settings), null!, new NetworkTuneService(), new ErrorGuideService());
+        rows.ForEach(page.Results.Add);
+        var report = page.BuildReportText();
+        Assert.Contains($"[Success] curl.exe{Environment.NewLine}{rows[0].Message}", report);
+        Assert.True(report.IndexOf("[Error] Компоненты обхода") < report.IndexOf("[Error] Доступ: Discord"));
+    }
+}
