@@ -4,8 +4,8 @@ using Detour.Models.Zapret;
 namespace Detour.Services.Zapret;
 
 /// <summary>
-/// Which standard targets an auto-pick probes, and when a strategy counts as working: every
-/// service in scope reached through at least one of its targets.
+/// Which standard targets an auto-pick probes, and when a strategy counts as working: each required
+/// service reached through at least one of its targets.
 /// </summary>
 public static class AutoPickTargetCatalog
 {
@@ -15,28 +15,30 @@ public static class AutoPickTargetCatalog
     /// </summary>
     public static IReadOnlyList<ConnectivityTarget> ResolveTargets(AutoPickOptions options)
     {
-        var services = ServicesInScope(options);
         return ZapretConnectivityCatalog.StandardTargets
-            .Where(target => ServiceOf(target.Name) is { } kind && services.Contains(kind))
+            .Where(target => options.TestAllServices || (ServiceOf(target.Name) is { } kind && options.Services.Contains(kind)))
             .ToList();
     }
 
+    /// <summary>
+    /// With all services in scope, Discord and YouTube are required (the pair smart setup confirms)
+    /// and the rest only add to the score; a chosen scope requires every chosen service.
+    /// </summary>
     public static bool MeetsRequirements(ScoredConnectivityResult score, AutoPickOptions options, bool winwsStarted)
     {
         if (!winwsStarted)
             return false;
 
-        return ServicesInScope(options).All(kind =>
-            score.Details.Any(detail => detail.IsSuccess && ServiceOf(detail.Name) == kind));
+        IReadOnlyList<AutoPickServiceKind> required = options.TestAllServices
+            ? [AutoPickServiceKind.Discord, AutoPickServiceKind.YouTube]
+            : options.Services;
+        return required.All(kind => score.Details.Any(detail => detail.IsSuccess && ServiceOf(detail.Name) == kind));
     }
 
     internal static AutoPickServiceKind? ServiceOf(string targetName) =>
         Enum.GetValues<AutoPickServiceKind>()
             .Cast<AutoPickServiceKind?>()
             .FirstOrDefault(kind => targetName.StartsWith(kind.ToString()!, StringComparison.OrdinalIgnoreCase));
-
-    private static IReadOnlyCollection<AutoPickServiceKind> ServicesInScope(AutoPickOptions options) =>
-        options.TestAllServices ? Enum.GetValues<AutoPickServiceKind>() : options.Services.ToArray();
 }
 
 public static class AutoPickLatencyHelper
