@@ -17,6 +17,9 @@ internal sealed class ChecksRig : IDisposable
 
     public ChecksRig()
     {
+        // .NET reads the proxy variables once, on first use: read now, the program's own HttpClients
+        // (licence, speed test) keep going direct, and only the curl processes see the proxy.
+        _ = HttpClient.DefaultProxy;
         // The program splits PATH at ';', Linux at ':'; ":;" keeps both lists whole.
         Environment.SetEnvironmentVariable("PATH", $"{_previous["PATH"]}:;{Path.Combine(StubsFolder, "curl")}");
         Environment.SetEnvironmentVariable("ALL_PROXY", "http://127.0.0.1:9");

@@ -1,6 +1,7 @@
 using Detour.Models;
 using Detour.Services.App;
 using Detour.Stubs.CheckTargets;
+using Detour.Tests.TestSupport;
 
 namespace Detour.Tests.Checks;
 
@@ -15,8 +16,7 @@ public sealed class SpeedTestTests
             File.ReadLines("/etc/hosts").Any(line => line.Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries) is ["127.0.0.1", .. var names]
                                                      && names.Contains(SpeedTestServerStub.HostName)),
             $"/etc/hosts must point {SpeedTestServerStub.HostName} at 127.0.0.1 (.ci/run adds it).");
-        using var certificate = new TrustedCertificate(SpeedTestServerStub.HostName);
-        await using var server = await SpeedTestServerStub.StartAsync(certificate.Certificate);
+        await using var server = await SpeedTestServerStub.StartAsync(LoopbackCertificate.Create(SpeedTestServerStub.HostName));
         var phases = new List<SpeedTestPhase>();
 
         var result = await new SpeedTestService().RunAsync("cloudflare", new SyncProgress<SpeedTestProgress>(p => phases.Add(p.Phase)));
