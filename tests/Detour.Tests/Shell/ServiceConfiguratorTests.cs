@@ -9,7 +9,7 @@ namespace Detour.Tests.Shell;
 /// </summary>
 public sealed class ServiceConfiguratorTests
 {
-    [Fact(Skip = "until issue 9 integration")]
+    [Fact]
     public void EveryConstructorParameterOfEveryRegistrationIsRegistered()
     {
         ReadGraph(out var missing);
@@ -17,7 +17,7 @@ public sealed class ServiceConfiguratorTests
         Assert.True(missing.Count == 0, "Not registered: " + string.Join("; ", missing));
     }
 
-    [Fact(Skip = "until issue 9 integration")]
+    [Fact]
     public void NothingCyclesAndTheTrayDependsNeitherOnItselfNorOnSmartNotifications()
     {
         var graph = ReadGraph(out _);
