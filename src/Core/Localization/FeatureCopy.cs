@@ -101,22 +101,6 @@ public static class FeatureCopy
         public static string LicenseText => Ru
             ? "Пробный период или подписка закончились, либо исчерпан дневной лимит. Активируйте подписку."
             : "The trial or subscription has ended, or today's trial time is used up. Activate a subscription.";
-        public static string AdminTitle => Ru ? "Нужны права администратора" : "Administrator rights needed";
-        public static string AdminText => Ru
-            ? "Драйверу обхода нужны права администратора: закройте Detour и запустите его «От имени администратора»."
-            : "The bypass driver needs administrator rights: close Detour and start it with \"Run as administrator\".";
-        public static string DriverTitle => Ru ? "Файлы обхода или драйвер не работают" : "Bypass files or driver not working";
-        public static string DriverText => Ru
-            ? "Антивирус мог удалить winws.exe или WinDivert64.sys, или остановлена служба BFE. Верните файлы из карантина, включите службу и перезапустите Detour."
-            : "An antivirus may have removed winws.exe or WinDivert64.sys, or the BFE service is stopped. Restore the files from quarantine, start the service and restart Detour.";
-        public static string ConflictTitle => Ru ? "Мешает другая служба" : "Another service is in the way";
-        public static string ConflictText => Ru
-            ? "Драйвер занят службой Windows (фоновой службой Detour или другим обходом DPI). Удалите её в настройках и запустите снова."
-            : "A Windows service (Detour's background service or another DPI bypass) holds the driver. Remove it in Settings and start again.";
-        public static string CurlTitle => Ru ? "Нет curl.exe" : "curl.exe is missing";
-        public static string CurlText => Ru
-            ? "Проверкам нужен curl.exe (есть в Windows 10 1803+). Установите curl или добавьте его в PATH."
-            : "The checks need curl.exe (built into Windows 10 1803+). Install curl or add it to PATH.";
         public static string StrategyTitle => Ru ? "Сайты всё ещё не открываются" : "Sites still don't open";
         public static string StrategyText => Ru
             ? "Запустите умную настройку или автоподбор: они пробуют стратегии по очереди и оставляют рабочую."

@@ -5,8 +5,10 @@ namespace Detour.Services.App;
 public sealed class ErrorGuideService : IErrorGuideService
 {
     /// <summary>
-    /// Matches the words of the known error texts (start checks, trial limit, curl, auto-pick) in
-    /// either language; the first cause in this order wins when a message holds several lines.
+    /// Matches the words of the known error texts (start checks, trial limit, auto-pick) in either
+    /// language; the first cause in this order wins when a message holds several lines. Only causes
+    /// with a guide action get a tip: the subscription, the driver and services (diagnostics) and
+    /// the strategy (smart setup).
     /// </summary>
     public ErrorGuideItem? Resolve(string message)
     {
@@ -14,14 +16,8 @@ public sealed class ErrorGuideService : IErrorGuideService
 
         if (Has("subscription", "подписк", "trial", "пробн"))
             return new(E.LicenseTitle, E.LicenseText, E.OpenLicense);
-        if (Has("administrator", "администратор"))
-            return new(E.AdminTitle, E.AdminText, null);
         if (Has("WinDivert", "BFE", "Base Filtering", "Компоненты"))
-            return new(E.DriverTitle, E.DriverText, E.OpenDiagnostics);
-        if (Has("Конфликт", "Фоновая служба", "conflict"))
-            return new(E.ConflictTitle, E.ConflictText, null);
-        if (Has("curl"))
-            return new(E.CurlTitle, E.CurlText, null);
+            return GetCommonTips()[3];
         if (Has("strateg", "стратеги"))
             return GetCommonTips()[0];
         return null;

@@ -29,12 +29,12 @@ public sealed class SmartSetupTests
         var refusal = await Assert.ThrowsAsync<PreflightException>(
             () => rig.Bypass.Runner.StartBypassAsync(rig.Bypass.Strategies.GetStrategies()[0]));
 
-        Assert.Equal(FeatureCopy.Errors.DriverTitle, guide.Resolve(refusal.Message)?.Title);
+        Assert.Equal(FeatureCopy.Errors.DiagnosticsTitle, guide.Resolve(refusal.Message)?.Title);
 
         // Several blocking lines: the subscription comes first, whatever the order.
         var several = new PreflightException(
         [
-            new PreflightCheckResult("Права администратора", "Запустите Detour от имени администратора.", true),
+            new PreflightCheckResult("WinDivert", "Драйвер WinDivert не найден.", true),
             new PreflightCheckResult(AppCopy.SettingsUi.SectionLicense, "Trial ended", true),
         ]);
         Assert.Equal(new ErrorGuideItem(FeatureCopy.Errors.LicenseTitle, FeatureCopy.Errors.LicenseText, FeatureCopy.Errors.OpenLicense),

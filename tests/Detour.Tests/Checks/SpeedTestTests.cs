@@ -16,6 +16,8 @@ public sealed class SpeedTestTests
             File.ReadLines("/etc/hosts").Any(line => line.Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries) is ["127.0.0.1", .. var names]
                                                      && names.Contains(SpeedTestServerStub.HostName)),
             $"/etc/hosts must point {SpeedTestServerStub.HostName} at 127.0.0.1 (.ci/run adds it).");
+        // A proxy from the environment would resolve the host itself, past the hosts entry.
+        Assert.Null(HttpClient.DefaultProxy.GetProxy(new Uri($"https://{SpeedTestServerStub.HostName}/")));
         await using var server = await SpeedTestServerStub.StartAsync(LoopbackCertificate.Create(SpeedTestServerStub.HostName));
         var phases = new List<SpeedTestPhase>();
 
