@@ -66,12 +66,12 @@ public sealed class AppSettings
     public int TelegramProxyPort { get; set; }
     public string? TelegramProxyHost { get; set; }
     public bool AutoStartTelegramProxy { get; set; }
-    /// <summary>When direct Telegram Dc paths fail, probe the embedded Cloudflare worker.</summary>
+    /// <summary>When every WebSocket domain of a DC fails, connect to the DC directly over TCP :443.</summary>
     public bool TelegramCfProxyFallback { get; set; } = true;
 
-    /// <summary>SNI domain for ee (fake-TLS) secrets. Empty means auto-pick.</summary>
+    /// <summary>SNI domain for ee (fake-TLS) secrets. The proxy offers no ee secret, so nothing reads it.</summary>
     public string? TelegramFakeTlsDomain { get; set; }
-    /// <summary>Extra Dc=ip:port entries the operator wants the proxy to forward through.</summary>
+    /// <summary>"dc:ip" lines, e.g. "2:149.154.167.220": the address a DC's WebSocket domains are reached through.</summary>
     public List<string> TelegramDcIps { get; set; } = [];
 
     /// <summary>

@@ -528,7 +528,7 @@ public sealed partial class SettingsViewModel : ObservableObject, IDisposable
         if (result.Success)
         {
             App.ShutdownForUpdate();
-            }
+        }
     }
 
     [RelayCommand]

@@ -154,8 +154,11 @@ public partial class HotkeyInput
             return;
         }
 
+        // With Alt held WPF reports Key.System and the real key in SystemKey.
+        var key = e.Key == Key.System ? e.SystemKey : e.Key;
+
         // A modifier on its own keeps recording until a non-modifier key arrives.
-        if (IsModifierKey(e.Key))
+        if (IsModifierKey(key))
         {
             return;
         }
@@ -167,7 +170,7 @@ public partial class HotkeyInput
             return;
         }
 
-        Gesture = HotkeyGesture.Format(modifiers, e.Key);
+        Gesture = HotkeyGesture.Format(modifiers, key);
         // Clearing focus ends recording through LostFocus, which redraws the saved gesture.
         Keyboard.ClearFocus();
     }

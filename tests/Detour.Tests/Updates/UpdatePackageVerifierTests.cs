@@ -7,26 +7,17 @@ public sealed class UpdatePackageVerifierTests
 {
     private const string PackageUrl = "https://updates.example.test/detour-1.6.0.zip";
 
+    /// <summary>A package signed by another key is refused in AppUpdateServiceTests, through the service.</summary>
     [Fact]
-    public void TamperedOrForeignSignedPackageIsRefused()
+    public void TamperedPackageIsRefused()
     {
         var package = RandomNumberGenerator.GetBytes(256);
         var hash = Convert.ToHexString(SHA256.HashData(package));
-        using var foreignKey = RSA.Create(2048);
-        var signature = Convert.ToBase64String(foreignKey.SignData(
-            UpdatePackageVerifier.BuildSignPayload("1.6.0", hash, PackageUrl),
-            HashAlgorithmName.SHA256,
-            RSASignaturePadding.Pss));
-
-        var tampered = (byte[])package.Clone();
-        tampered[0] ^= 0xFF;
-        Assert.False(UpdatePackageVerifier.TryVerifyPackage(
-            tampered, "1.6.0", PackageUrl, hash, signature, UpdateSigningPublicKey.Pem, out var tamperedError));
-        Assert.Contains("SHA-256 mismatch", tamperedError);
+        package[0] ^= 0xFF;
 
         Assert.False(UpdatePackageVerifier.TryVerifyPackage(
-            package, "1.6.0", PackageUrl, hash, signature, UpdateSigningPublicKey.Pem, out var signatureError));
-        Assert.Contains("signature verification failed", signatureError);
+            package, "1.6.0", PackageUrl, hash, "c2lnbmF0dXJl", UpdateSigningPublicKey.Pem, out var error));
+        Assert.Contains("SHA-256 mismatch", error);
     }
 
     [Theory]
