@@ -11,7 +11,7 @@ public sealed class ProviderProfileService : IProviderProfileService
     public IReadOnlyList<ProviderProfile> GetProfiles() =>
     [
         new("any", FeatureCopy.Providers.AnyName, FeatureCopy.Providers.AnyHint, ["general", "general-alt"]),
-        new("mgts", FeatureCopy.Providers.MgtsName, FeatureCopy.Providers.MgtsHint, ["general-mgts", "general-alt"]),
+        new("mgts", FeatureCopy.Providers.MgtsName, FeatureCopy.Providers.MgtsHint, ["general-мгтс", "general-alt"]),
         new("mobile", FeatureCopy.Providers.MobileName, FeatureCopy.Providers.MobileHint, ["general-alt", "general"])
     ];
 

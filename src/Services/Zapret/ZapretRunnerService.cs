@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using Detour.Core.Localization;
 using Detour.Models.Zapret;
 using Detour.Services.App;
 
@@ -13,7 +14,6 @@ public sealed class ZapretRunnerService : IZapretRunnerService
     private const string StrategyValueName = "zapret-discord-youtube";
 
     private readonly IZapretPreflightService _preflight;
-    private readonly IZapretBootstrapService _bootstrap;
     private readonly ITrialUsageService _trialUsage;
     private readonly IWinwsArgumentsBuilder _argumentsBuilder;
     private readonly IWinwsProcessService _processService;
@@ -22,7 +22,6 @@ public sealed class ZapretRunnerService : IZapretRunnerService
 
     public ZapretRunnerService(
         IZapretPreflightService preflight,
-        IZapretBootstrapService bootstrap,
         ITrialUsageService trialUsage,
         IWinwsArgumentsBuilder argumentsBuilder,
         IWinwsProcessService processService,
@@ -30,12 +29,17 @@ public sealed class ZapretRunnerService : IZapretRunnerService
         IZapretPaths paths)
     {
         _preflight = preflight;
-        _bootstrap = bootstrap;
         _trialUsage = trialUsage;
         _argumentsBuilder = argumentsBuilder;
         _processService = processService;
         _appSettingsService = appSettingsService;
         _paths = paths;
+        // A crash ends the metered trial session as a stop does; a restart begins a new one.
+        _processService.ProcessExited += (_, e) =>
+        {
+            if (!e.WasIntentional)
+                _trialUsage.OnBypassStopped();
+        };
     }
 
     /// <summary>
@@ -75,13 +79,18 @@ public sealed class ZapretRunnerService : IZapretRunnerService
     }
 
     /// <summary>
-    /// Replaces any earlier "zapret" service with one that runs winws with the strategy's
-    /// arguments at boot, records the strategy name for the status line and starts it. The
-    /// bypass run by this program is stopped first, since both would hold the same traffic.
+    /// Passes the same preflight as a start (licence included; a trial's daily quota can't be
+    /// metered in a service, so a trial is refused), then replaces any stopped earlier "zapret"
+    /// service with one that runs winws with the strategy's arguments at boot, records the
+    /// strategy name for the status line and starts it. The bypass run by this program is stopped
+    /// first, since both would hold the same traffic.
     /// </summary>
     public async Task InstallServiceAsync(BypassStrategy strategy)
     {
-        await Task.Run(_bootstrap.EnsureInitialized);
+        await Task.Run(_preflight.EnsureCanStart);
+        if (_trialUsage.IsTrialActive())
+            throw new InvalidOperationException(FeatureCopy.Errors.LicenseTitle);
+
         await StopBypassAsync();
         await Task.Run(() =>
         {

@@ -14,14 +14,14 @@ public sealed class ProfileTests
         var providers = new ProviderProfileService();
         var scenarios = new ScenarioProfileService();
 
-        Assert.Equal("general-mgts", providers.ResolveBestStrategy(providers.GetById("MGTS")!, strategies)?.Id);
+        Assert.Equal("general-мгтс", providers.ResolveBestStrategy(providers.GetById("MGTS")!, strategies)?.Id);
         var gaming = scenarios.GetById("gaming")!;
         Assert.Equal("gaming", scenarios.ResolveBestStrategy(gaming, strategies)?.Id);
         Assert.Equal(GameFilterMode.UdpOnly, gaming.GameFilterMode);
         Assert.Equal(IpsetFilterMode.Any, gaming.IpsetMode);
         Assert.Null(scenarios.GetById("minimal")!.GameFilterMode);
 
-        var withoutMgts = strategies.Where(s => s.Id != "general-mgts").ToList();
+        var withoutMgts = strategies.Where(s => s.Id != "general-мгтс").ToList();
         Assert.Equal("general-alt", providers.ResolveBestStrategy(providers.GetById("mgts")!, withoutMgts)?.Id);
         Assert.Null(providers.ResolveBestStrategy(providers.GetById("mgts")!, []));
         Assert.Null(providers.GetById(null));

@@ -8,7 +8,7 @@ namespace Detour.Tests.Bypass;
 public sealed class RunnerTests
 {
     [Fact]
-    public async Task StartIsRefusedWhenTheBundleHasNoWinws()
+    public async Task StartAndServiceInstallAreRefusedWhenTheBundleHasNoWinws()
     {
         using var rig = new BypassRig();
         var general = rig.Strategies.GetStrategies().Single(s => s.Id == "general");
@@ -21,6 +21,9 @@ public sealed class RunnerTests
         Assert.True(File.Exists(rig.Paths.StrategiesCatalogFile));
         Assert.False(rig.Process.IsManagedProcessRunning);
         Assert.Null(rig.Settings.Get().LastStrategyId);
+
+        // The background service passes the same gate before sc.exe is reached.
+        await Assert.ThrowsAsync<PreflightException>(() => rig.Runner.InstallServiceAsync(general));
     }
 
     [Fact]

@@ -25,7 +25,7 @@ public sealed class AutoPickTests
         var bypass = rig.Bypass;
         var trial = StartTrial(out var license);
         var preflight = new ZapretPreflightService(bypass.Paths, bypass.Bootstrap, bypass.Status, rig.Curl, license, new LegacyBypassCleanupService());
-        var runner = new ZapretRunnerService(preflight, bypass.Bootstrap, trial, bypass.Arguments, bypass.Process, bypass.Settings, bypass.Paths);
+        var runner = new ZapretRunnerService(preflight, trial, bypass.Arguments, bypass.Process, bypass.Settings, bypass.Paths);
         var picker = new ZapretStrategyPickerService(
             bypass.Strategies, runner, rig.Connectivity, bypass.Process, bypass.Status, bypass.Settings, rig.Curl, rig.History);
         bypass.InstallWinwsStandIn();

@@ -17,11 +17,12 @@ internal sealed class BypassRig : IDisposable
         Arguments = new WinwsArgumentsBuilder(Paths, FilterModes, ExcludeList);
         Process = new WinwsProcessService(Paths, FileLog);
         Status = new ZapretStatusService(Paths, Process);
-        // The licence and trial services are not reached on the paths the tests take: preflight
-        // stops at the missing winws.exe before its licence check, and the runner before the quota.
+        // The licence service of a fresh data folder, with no trial begun.
+        var remote = new RemoteLicenseService();
+        var license = new LicenseService(new LicenseRevocationService(), remote, new LicenseSyncService(remote));
         var preflight = new ZapretPreflightService(
-            Paths, Bootstrap, Status, new CurlAvailabilityService(), null!, new LegacyBypassCleanupService());
-        Runner = new ZapretRunnerService(preflight, Bootstrap, null!, Arguments, Process, Settings, Paths);
+            Paths, Bootstrap, Status, new CurlAvailabilityService(), license, new LegacyBypassCleanupService());
+        Runner = new ZapretRunnerService(preflight, new TrialUsageService(license), Arguments, Process, Settings, Paths);
     }
 
     public TestDataFolder Data { get; } = new();

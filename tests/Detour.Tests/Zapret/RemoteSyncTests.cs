@@ -26,6 +26,7 @@ public sealed class RemoteSyncTests : IAsyncLifetime
             "--filter-udp=443 --hostlist=\"%LISTS%list-general.txt\" --dpi-desync=fake --dpi-desync-fake-quic=\"%BIN%quic_initial.bin\" --new ^",
             "--filter-tcp=443 --hostlist=\"%LISTS%list-general.txt\" --dpi-desync=multisplit --dpi-desync-split-pos=1"));
         WriteUpstream("discord.bat", Batch("--wf-udp=50000-50100 --filter-udp=50000-50100 --filter-l7=discord,stun --dpi-desync=fake"));
+        WriteUpstream("general (МГТС).bat", Batch("--wf-tcp=80,443 --filter-tcp=443 --dpi-desync=fake --dpi-desync-fooling=md5sig"));
         WriteUpstream("service.bat", "@echo off\r\necho Installs the service.\r\n");
         WriteUpstream("README.md", "zapret bundle");
         WriteUpstream("lists/list-general.txt", "discord.com\ndiscord.gg\n");
@@ -51,13 +52,16 @@ public sealed class RemoteSyncTests : IAsyncLifetime
         var result = await new ZapretListsUpdateService(_sync).UpdateListsAsync();
 
         Assert.False(result.AlreadyUpToDate);
-        Assert.Equal((2, 0, 2, 1), (result.StrategiesAdded, result.StrategiesUpdated, result.ListsUpdated, result.BinsUpdated));
-        Assert.Equal(5, result.Details.Count);
+        // The bundled "general-мгтс" follows the upstream file's id, so the sync updates it.
+        Assert.Equal((2, 1, 2, 1), (result.StrategiesAdded, result.StrategiesUpdated, result.ListsUpdated, result.BinsUpdated));
+        Assert.Equal(6, result.Details.Count);
         var strategies = _rig.Strategies.GetStrategies();
         var fakeTls = Assert.Single(strategies, s => s.Id == "general-fake-tls");
         Assert.Equal("general (FAKE TLS)", fakeTls.DisplayName);
         Assert.Equal(FakeTlsArguments, fakeTls.ArgumentsTemplate);
         Assert.Contains(strategies, s => s.Id == "discord");
+        var mgts = Assert.Single(strategies, s => s.ArgumentsTemplate.Contains("md5sig"));
+        Assert.Equal(("general-мгтс", "--wf-tcp=80,443 --filter-tcp=443 --dpi-desync=fake --dpi-desync-fooling=md5sig"), (mgts.Id, mgts.ArgumentsTemplate));
         Assert.DoesNotContain(strategies, s => s.Id == "service");
         Assert.Equal("discord.com\ndiscord.gg\n", File.ReadAllText(Path.Combine(_rig.Paths.ListsDirectory, "list-general.txt")));
         Assert.True(File.Exists(Path.Combine(_rig.Paths.BinDirectory, "quic_initial.bin")));
