@@ -7,8 +7,8 @@ using WinFormsNotifyIcon = System.Windows.Forms.NotifyIcon;
 namespace Detour.Services.App;
 
 /// <summary>
-/// Shows an in-app toast while the main window is attached, shown and not minimized, and a tray balloon
-/// otherwise. Nothing is shown when notifications are disabled in settings.
+/// Shows an in-app toast while the main window is attached, shown and not minimized, and a tray
+/// balloon otherwise. Nothing is shown when notifications are disabled in settings.
 /// </summary>
 public sealed class AppNotificationService : IAppNotificationService
 {

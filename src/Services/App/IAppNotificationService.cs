@@ -4,8 +4,8 @@ using WinFormsNotifyIcon = System.Windows.Forms.NotifyIcon;
 namespace Detour.Services.App;
 
 /// <summary>
-/// Shows an in-app toast while the main window is attached and not minimized, and a tray balloon
-/// otherwise.
+/// Shows an in-app toast while the main window is attached, shown and not minimized, and a tray
+/// balloon otherwise.
 /// </summary>
 public interface IAppNotificationService
 {
