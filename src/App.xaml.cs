@@ -544,6 +544,8 @@ public partial class App : System.Windows.Application
                 trayDisposable.Dispose();
             }
 
+            _services.GetService<IGlobalHotkeyService>()?.Dispose();
+
             if (_services.GetService<IAppStatusNotifier>() is System.IDisposable notifierDisposable)
             {
                 notifierDisposable.Dispose();
