@@ -53,7 +53,7 @@ public sealed class DeveloperLicenseService : IDeveloperLicenseService
 
     /// <summary>
     /// Revoked wins over every other state; a licence that is neither active nor revoked is expired.
-    /// Empty hostname, IP and dates show as a dash.
+    /// Empty hostname, IP and expiry show as a dash.
     /// </summary>
     private static void FillLabels(DeveloperLicenseUser user)
     {
@@ -65,7 +65,6 @@ public sealed class DeveloperLicenseService : IDeveloperLicenseService
         user.ExpiresLabel = user.IsLifetime ? AppCopy.DeveloperPanel.ExpiresLifetime : FormatDate(user.ExpiresAtUtc);
         user.HostnameLabel = string.IsNullOrWhiteSpace(user.Hostname) ? "—" : user.Hostname;
         user.IpAddressLabel = string.IsNullOrWhiteSpace(user.IpAddress) ? "—" : user.IpAddress;
-        user.LastSeenLabel = FormatDate(user.LastSeenUtc);
     }
 
     private static string FormatDate(DateTime? utc) =>

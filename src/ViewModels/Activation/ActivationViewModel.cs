@@ -29,9 +29,6 @@ public sealed partial class ActivationViewModel : ObservableObject
     [ObservableProperty]
     private string _statusMessage;
 
-    [ObservableProperty]
-    private bool _isBusy;
-
     public ActivationViewModel(ILicenseService licenseService)
     {
         _licenseService = licenseService;
@@ -71,25 +68,16 @@ public sealed partial class ActivationViewModel : ObservableObject
     [RelayCommand]
     private async Task ActivateAsync()
     {
-        IsBusy = true;
-        try
-        {
-            var referral = string.IsNullOrWhiteSpace(ReferralCode) ? null : ReferralCode.Trim();
-            var result = await _licenseService.ActivateAsync(Code, referral);
-            StatusMessage = result.Message;
-            if (result.Success && result.Status.IsActive)
-                OnActivated();
-        }
-        finally
-        {
-            IsBusy = false;
-        }
+        var referral = string.IsNullOrWhiteSpace(ReferralCode) ? null : ReferralCode.Trim();
+        var result = await _licenseService.ActivateAsync(Code, referral);
+        StatusMessage = result.Message;
+        if (result.Success && result.Status.IsActive)
+            OnActivated();
     }
 
     [RelayCommand]
     private async Task RefreshStatusAsync()
     {
-        IsBusy = true;
         try
         {
             var status = await _licenseService.RefreshStatusAsync();
@@ -100,10 +88,6 @@ public sealed partial class ActivationViewModel : ObservableObject
         catch (Exception exception)
         {
             StatusMessage = exception.Message;
-        }
-        finally
-        {
-            IsBusy = false;
         }
     }
 

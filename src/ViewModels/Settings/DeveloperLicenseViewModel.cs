@@ -481,8 +481,8 @@ public sealed partial class DeveloperLicenseViewModel : ObservableObject
 
         try
         {
-            // The code is built locally by the admin service, with no server call. A
-            // FormatException is reported as an invalid machine ID.
+            // The admin service asks the licence server for the code. A FormatException is
+            // reported as an invalid machine ID.
             GeneratedLicenseCode = _licenseAdmin.GenerateCode(
                 machineId,
                 GenerateDays,

@@ -1,6 +1,9 @@
+using System.Reflection;
 using Detour.Core.Licensing;
 using Detour.Core.Localization;
+using Detour.Infrastructure.Navigation;
 using Detour.Services.App;
+using Detour.Tests.Shell;
 using Detour.ViewModels.Settings;
 
 namespace Detour.Tests.Licensing;
@@ -13,11 +16,22 @@ public sealed class DeveloperAccessTests
     [Fact]
     public async Task AdminPanelLoadEndsInAdminUnauthorized()
     {
-        var developerLicense = new DeveloperLicenseService();
-        Assert.True(developerLicense.IsConfigured);
-
-        var error = await Assert.ThrowsAsync<UnauthorizedAccessException>(developerLicense.GetUsersAsync);
+        // The users list, as the panel loads it: the server refuses it with 401.
+        var error = await Assert.ThrowsAsync<UnauthorizedAccessException>(new DeveloperLicenseService().GetUsersAsync);
         Assert.Equal(AppCopy.DeveloperPanel.AdminUnauthorized, error.Message);
+
+        // The server line of the panel shows that refusal. No machine or credential can open the
+        // panel, so the test opens it: the server's admin-key check is the gate under test. The
+        // tray (WPF) is not reached by the stats.
+        var panel = new DeveloperLicenseViewModel(
+            new DeveloperLicenseService(),
+            Stub<ILicenseAdminService>(m => m.Name == "get_IsAuthorized" ? true : null),
+            Stub<ILicenseService>(),
+            Stub<ILocalizationService>(),
+            Stub<INavigationCoordinator>(),
+            null!);
+        await panel.RefreshServerStatsAsync();
+        Assert.Equal(AppCopy.DeveloperPanel.AdminUnauthorized, panel.ServerStatusText);
 
         // Code generation goes to the same admin API and is refused the same way.
         var generated = await new RemoteLicenseService().TryGenerateCodeAsync(MachineFingerprint.DisplayId, 30, 0, 0, false);
@@ -37,7 +51,16 @@ public sealed class DeveloperAccessTests
         unlock.UnlockCommand.Execute(null);
 
         Assert.Equal(AppCopy.LicenseAdmin.UnlockFailed, unlock.StatusMessage);
+        // MainViewModel lists the page only while IsAuthorized, re-read on AuthorizationChanged.
         Assert.False(licenseAdmin.IsAuthorized || changed || succeeded);
         Assert.Throws<InvalidOperationException>(() => licenseAdmin.GenerateCode(MachineFingerprint.DisplayId, 30, 0, 0, false));
+    }
+
+    private static T Stub<T>(Func<MethodInfo, object?>? answer = null)
+        where T : class
+    {
+        var stub = DispatchProxy.Create<T, NavigationTests.StubProxy>();
+        ((NavigationTests.StubProxy)(object)stub).Answer = answer;
+        return stub;
     }
 }
