@@ -232,7 +232,8 @@ public sealed class LicenseService : ILicenseService
                     : (string.IsNullOrWhiteSpace(remote.Message)
                         ? string.Format(
                             AppCopy.License.ActivatedForPeriod,
-                            FormatLocalDate(remote.ExpiresAtUtc),
+                            LicenseDurationFormatter.FormatGrant(LicenseGrant.FromComponents(0, 0,
+                                (int)Math.Ceiling(((remote.ExpiresAtUtc ?? DateTime.UtcNow) - DateTime.UtcNow).TotalMinutes))),
                             FormatLocalDate(remote.ExpiresAtUtc))
                         : remote.Message);
                 return new LicenseActivationResult(true, remoteMessage, PublishAndGetStatus());
