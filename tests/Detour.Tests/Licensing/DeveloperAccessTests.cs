@@ -1,10 +1,10 @@
-using System.Reflection;
 using Detour.Core.Licensing;
 using Detour.Core.Localization;
 using Detour.Infrastructure.Navigation;
 using Detour.Services.App;
 using Detour.Tests.Shell;
 using Detour.ViewModels.Settings;
+using Detour.Tests.TestSupport;
 
 namespace Detour.Tests.Licensing;
 
@@ -25,10 +25,10 @@ public sealed class DeveloperAccessTests
         // tray (WPF) is not reached by the stats.
         var panel = new DeveloperLicenseViewModel(
             new DeveloperLicenseService(),
-            Stub<ILicenseAdminService>(m => m.Name == "get_IsAuthorized" ? true : null),
-            Stub<ILicenseService>(),
-            Stub<ILocalizationService>(),
-            Stub<INavigationCoordinator>(),
+            InterfaceStub.Create<ILicenseAdminService>(m => m.Name == "get_IsAuthorized" ? true : null),
+            InterfaceStub.Create<ILicenseService>(),
+            InterfaceStub.Create<ILocalizationService>(),
+            InterfaceStub.Create<INavigationCoordinator>(),
             null!);
         await panel.RefreshServerStatsAsync();
         Assert.Equal(AppCopy.DeveloperPanel.AdminUnauthorized, panel.ServerStatusText);
@@ -54,13 +54,5 @@ public sealed class DeveloperAccessTests
         // MainViewModel lists the page only while IsAuthorized, re-read on AuthorizationChanged.
         Assert.False(licenseAdmin.IsAuthorized || changed || succeeded);
         Assert.Throws<InvalidOperationException>(() => licenseAdmin.GenerateCode(MachineFingerprint.DisplayId, 30, 0, 0, false));
-    }
-
-    private static T Stub<T>(Func<MethodInfo, object?>? answer = null)
-        where T : class
-    {
-        var stub = DispatchProxy.Create<T, NavigationTests.StubProxy>();
-        ((NavigationTests.StubProxy)(object)stub).Answer = answer;
-        return stub;
     }
 }

@@ -1,4 +1,3 @@
-using System.Reflection;
 using Detour.Core.Localization;
 using Detour.Infrastructure.Navigation;
 using Detour.Models.App;
@@ -28,28 +27,28 @@ public sealed class SettingsViewModelTests : IDisposable
         _localization.ApplySavedLanguage();
         _settings = new SettingsViewModel(
             _rig.Settings,
-            Stub<IThemeService>(),
+            InterfaceStub.Create<IThemeService>(),
             _localization,
-            Stub<IWindowsAutostartService>(),
+            InterfaceStub.Create<IWindowsAutostartService>(),
             // Its Initialize takes a WPF Window, which no stand-in can name here; the hotkey group is
             // not reached by these tests.
             null!,
             _rig.FilterModes,
             _rig.ExcludeList,
-            Stub<IZapretListsUpdateService>(),
+            InterfaceStub.Create<IZapretListsUpdateService>(),
             _rig.Strategies,
-            Stub<IZapretStatusService>(_ => new ZapretRuntimeStatus()),
-            Stub<IZapretRunnerService>(),
-            Stub<ICurlAvailabilityService>(),
-            Stub<ILegacyBypassCleanupService>(),
-            Stub<ILicenseService>(m => m.ReturnType == typeof(LicenseStatus) ? new LicenseStatus(false, null, 0, "") : null),
-            Stub<IAppUpdateService>(),
-            Stub<ISupportBundleService>(),
+            InterfaceStub.Create<IZapretStatusService>(_ => new ZapretRuntimeStatus()),
+            InterfaceStub.Create<IZapretRunnerService>(),
+            InterfaceStub.Create<ICurlAvailabilityService>(),
+            InterfaceStub.Create<ILegacyBypassCleanupService>(),
+            InterfaceStub.Create<ILicenseService>(m => m.ReturnType == typeof(LicenseStatus) ? new LicenseStatus(false, null, 0, "") : null),
+            InterfaceStub.Create<IAppUpdateService>(),
+            InterfaceStub.Create<ISupportBundleService>(),
             new ChangelogService(_rig.Settings, _localization),
-            Stub<IOnboardingFlowService>(),
-            new AppTourViewModel(Stub<INavigationCoordinator>(), _rig.Settings, _localization),
-            Stub<IDeveloperUnlockService>(),
-            Stub<ISmartNotificationService>());
+            InterfaceStub.Create<IOnboardingFlowService>(),
+            new AppTourViewModel(InterfaceStub.Create<INavigationCoordinator>(), _rig.Settings, _localization),
+            InterfaceStub.Create<IDeveloperUnlockService>(),
+            InterfaceStub.Create<ISmartNotificationService>());
     }
 
     public void Dispose()
@@ -104,23 +103,5 @@ public sealed class SettingsViewModelTests : IDisposable
         var excluded = File.ReadAllText(_rig.Paths.ListExcludeUserFile);
         Assert.Contains("bank.example", excluded);
         Assert.Contains("shop.example", excluded);
-    }
-
-    private static T Stub<T>(Func<MethodInfo, object?>? answer = null)
-        where T : class
-    {
-        var stub = DispatchProxy.Create<T, StubProxy>();
-        ((StubProxy)(object)stub).Answer = answer;
-        return stub;
-    }
-
-    public class StubProxy : DispatchProxy
-    {
-        public Func<MethodInfo, object?>? Answer { get; set; }
-
-        protected override object? Invoke(MethodInfo? method, object?[]? args) =>
-            method!.ReturnType == typeof(void) ? null
-            : Answer?.Invoke(method)
-                ?? (method.ReturnType.IsValueType ? Activator.CreateInstance(method.ReturnType) : null);
     }
 }

@@ -1,4 +1,3 @@
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using Detour.Core.Localization;
 using Detour.Infrastructure.Navigation;
@@ -10,6 +9,7 @@ using Detour.ViewModels;
 using Detour.ViewModels.AutoPick;
 using Detour.ViewModels.Home;
 using Detour.ViewModels.Shell;
+using Detour.Tests.TestSupport;
 
 namespace Detour.Tests.Shell;
 
@@ -27,18 +27,18 @@ public sealed class NavigationTests
         var provider = new PageProvider();
         var navigation = new NavigationService(provider);
         var coordinator = new NavigationCoordinator(navigation);
-        var settings = Stub<IAppSettingsService>(_ => new AppSettings());
-        var localization = Stub<ILocalizationService>();
+        var settings = InterfaceStub.Create<IAppSettingsService>(_ => new AppSettings());
+        var localization = InterfaceStub.Create<ILocalizationService>();
         _main = new MainViewModel(
             navigation,
             coordinator,
-            Stub<IZapretStatusService>(_ => new ZapretRuntimeStatus()),
-            Stub<IWinwsProcessService>(),
-            Stub<IAppStatusNotifier>(),
+            InterfaceStub.Create<IZapretStatusService>(_ => new ZapretRuntimeStatus()),
+            InterfaceStub.Create<IWinwsProcessService>(),
+            InterfaceStub.Create<IAppStatusNotifier>(),
             settings,
             provider,
             localization,
-            Stub<ILicenseAdminService>(),
+            InterfaceStub.Create<ILicenseAdminService>(),
             (ToastHostViewModel)RuntimeHelpers.GetUninitializedObject(typeof(ToastHostViewModel)),
             new AppTourViewModel(coordinator, settings, localization));
         _main.InitializeNavigation();
@@ -80,24 +80,6 @@ public sealed class NavigationTests
             .ToArray();
 
         Assert.Equal([1, -1, 1, -1, -1], directions);
-    }
-
-    private static T Stub<T>(Func<MethodInfo, object?>? answer = null)
-        where T : class
-    {
-        var stub = DispatchProxy.Create<T, StubProxy>();
-        ((StubProxy)(object)stub).Answer = answer;
-        return stub;
-    }
-
-    public class StubProxy : DispatchProxy
-    {
-        public Func<MethodInfo, object?>? Answer { get; set; }
-
-        protected override object? Invoke(MethodInfo? method, object?[]? args) =>
-            method!.ReturnType == typeof(void) ? null
-            : Answer?.Invoke(method)
-                ?? (method.ReturnType.IsValueType ? Activator.CreateInstance(method.ReturnType) : null);
     }
 
     private sealed class PageProvider : IServiceProvider
