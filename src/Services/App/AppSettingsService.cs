@@ -33,7 +33,8 @@ public sealed class AppSettingsService : IAppSettingsService
 
         if (!File.Exists(_settingsPath))
         {
-            _cached = new AppSettings { SettingsVersion = CurrentSettingsVersion };
+            _cached = new AppSettings();
+            ApplyMigrations(_cached, string.Empty);
             return _cached;
         }
 
@@ -81,7 +82,8 @@ public sealed class AppSettingsService : IAppSettingsService
             TryBackupCorruptSettings();
         }
 
-        _cached = new AppSettings { SettingsVersion = CurrentSettingsVersion };
+        _cached = new AppSettings();
+        ApplyMigrations(_cached, string.Empty);
         try
         {
             Save(_cached);

@@ -7,10 +7,15 @@ namespace Detour.Tests.App;
 public sealed class SettingsTests
 {
     [Fact]
-    public void SavedSettingsReloadAndAreNotMigratedAgain()
+    public void FreshSettingsGetTheMigratedDefaultsAndSavedChoicesReloadUnmigrated()
     {
         using var data = new TestDataFolder();
         var first = new AppSettingsService();
+        var fresh = first.Get();
+        Assert.True(fresh.CheckUpdatesOnStartup);
+        Assert.True(fresh.HotkeysEnabled);
+        Assert.Equal(6, fresh.SettingsVersion);
+
         first.Update(s =>
         {
             s.HotkeyStartBypass = "Ctrl+Shift+F1";
