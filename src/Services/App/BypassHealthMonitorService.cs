@@ -84,11 +84,6 @@ public sealed class BypassHealthMonitorService : IBypassHealthMonitorService, ID
         try
         {
             var settings = _settingsService.Get();
-            if (!settings.EnableHealthMonitor)
-            {
-                return;
-            }
-
             _trialUsage.TickBypassSession();
 
             var status = _statusService.GetStatus();
@@ -105,6 +100,11 @@ public sealed class BypassHealthMonitorService : IBypassHealthMonitorService, ID
                     "Detour",
                     string.Format(FeatureCopy.Trial.BypassDailyLimit, 2),
                     AppNotificationKind.Warning);
+                return;
+            }
+
+            if (!settings.EnableHealthMonitor)
+            {
                 return;
             }
 

@@ -1,3 +1,4 @@
+using System.Reflection;
 using Detour.Models.Zapret;
 using Detour.Services.App;
 using Detour.Services.Zapret;
@@ -53,5 +54,32 @@ public sealed class RunnerTests
             () => rig.Runner.StartBypassAsync(rig.Strategies.GetStrategies()[0]));
         Assert.Equal(refusal.Message, entry.Message);
         Assert.Empty(rig.Settings.Get().StrategyHistory);
+    }
+
+    [Fact]
+    public async Task MonitorPassStopsATrialBypassAtTheDailyLimitWithMonitoringOff()
+    {
+        using var rig = new BypassRig();
+        var remote = new RemoteLicenseService();
+        var license = new LicenseService(new LicenseRevocationService(), remote, new LicenseSyncService(remote));
+        Assert.True(license.TryActivateTrialIfEligible());
+        using var monitor = new BypassHealthMonitorService(
+            rig.Settings, rig.Status, rig.Process, InterfaceStub.Create<IZapretConnectivityService>(), rig.Runner,
+            rig.Strategies, InterfaceStub.Create<ISmartNotificationService>(), InterfaceStub.Create<IStabilityHistoryService>(),
+            InterfaceStub.Create<IStrategyHistoryService>(), new EventHistoryService(), new TrialUsageService(license));
+        var runCheck = typeof(BypassHealthMonitorService).GetMethod("RunCheckAsync", BindingFlags.NonPublic | BindingFlags.Instance)!;
+        Assert.False(rig.Settings.Get().EnableHealthMonitor);
+        rig.Bootstrap.EnsureInitialized();
+        rig.InstallWinwsStandIn();
+        rig.Process.Start(rig.Arguments.Build(rig.Strategies.GetStrategies()[0]));
+        Assert.True(await rig.Process.WaitForProcessAsync(TimeSpan.FromSeconds(10), CancellationToken.None));
+
+        // With quota left a pass changes nothing; once the day is used up the same pass stops winws.
+        await (Task)runCheck.Invoke(monitor, null)!;
+        Assert.True(rig.Process.IsManagedProcessRunning);
+        license.AddTrialBypassSeconds(7200);
+        await (Task)runCheck.Invoke(monitor, null)!;
+
+        Assert.False(rig.Process.IsManagedProcessRunning);
     }
 }
