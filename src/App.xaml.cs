@@ -290,9 +290,11 @@ public partial class App : System.Windows.Application
                         }
                     }
                 }
-                catch
+                catch (Exception bootstrapEx)
                 {
                     // Фоновое обслуживание не должно повлиять на основной startup.
+                    // A failure is still logged and shown, as the changelog's is.
+                    ShowFatalError(bootstrapEx);
                 }
             });
         }

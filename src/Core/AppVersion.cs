@@ -13,8 +13,9 @@ public static class AppVersion
         if (plusIndex >= 0)
             normalized = normalized[..plusIndex];
 
+        // A two-part version such as 1.2 has no build number, so it is written as 1.2.0.
         if (System.Version.TryParse(normalized, out var parsed))
-            return parsed.ToString(3);
+            return parsed.Build < 0 ? $"{parsed.Major}.{parsed.Minor}.0" : parsed.ToString(3);
 
         return normalized;
     }

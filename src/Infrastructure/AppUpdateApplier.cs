@@ -36,7 +36,8 @@ public static class AppUpdateApplier
             dllPath,
             logPath,
             scriptPath);
-        File.WriteAllText(scriptPath, script, new UTF8Encoding(false));
+        // With a byte order mark Windows PowerShell reads the script as UTF-8, not in the ANSI code page.
+        File.WriteAllText(scriptPath, script, new UTF8Encoding(true));
 
         ProcessStartInfo startInfo = new()
         {
@@ -51,7 +52,8 @@ public static class AppUpdateApplier
 
     /// <summary>
     /// The batch file waits for waitPid, force-kills the app's processes, and then starts the
-    /// installer. It deletes itself afterwards through %~f0.
+    /// installer. It deletes itself afterwards through %~f0. It is written as UTF-8, which cmd
+    /// reads after chcp 65001, so a non-ASCII installer path survives.
     /// </summary>
     public static void LaunchInstaller(string installerPath, int waitPid)
     {
@@ -63,6 +65,7 @@ public static class AppUpdateApplier
 
         string content = $"""
             @echo off
+            chcp 65001 >NUL
             powershell -NoProfile -WindowStyle Hidden -Command "Wait-Process -Id {waitPid} -ErrorAction SilentlyContinue; Start-Sleep -Seconds 2"
             taskkill /F /IM winws.exe /T 2>NUL
             taskkill /F /IM Detour.exe /T 2>NUL

@@ -206,8 +206,9 @@ public sealed class SingleInstanceManager : IDisposable
         {
             try
             {
-                // The timeout lets the loop notice cancellation every 500 ms.
-                if (handle.WaitOne(500))
+                // The timeout lets the loop notice cancellation every 500 ms. The signal Dispose
+                // sets to wake it after Cancel is no activation.
+                if (handle.WaitOne(500) && !token.IsCancellationRequested)
                 {
                     Dispatch(activate);
                 }

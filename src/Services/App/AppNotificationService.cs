@@ -45,10 +45,11 @@ public sealed class AppNotificationService : IAppNotificationService
             return ShowInternal(title, message, kind);
         }
 
-        // Off the UI thread the show is queued. The result is predicted from the current window
-        // state, which may change before the queued call runs.
+        // Off the UI thread the show is queued, and the window's state may be read only on its own
+        // thread. With a window attached (and so the tray's icon set) the queued call shows a toast
+        // or a balloon, so that is the result.
         dispatcher.BeginInvoke(DispatcherPriority.Normal, () => ShowInternal(title, message, kind));
-        return CanShowInAppToast();
+        return _mainWindow is not null;
     }
 
     private bool ShowInternal(string title, string message, AppNotificationKind kind)

@@ -268,7 +268,7 @@ public sealed class AppSettingsService : IAppSettingsService
                 }
             }
 
-            foreach (var entry in settings.StrategyComparisons)
+            foreach (var entry in settings.StrategyComparisons ?? [])
             {
                 if (TryMigrateStrategyId(entry.StrategyId, out var migratedCompareId))
                 {

@@ -194,7 +194,13 @@ public sealed class AppUpdateService : IAppUpdateService
 
         if (!string.IsNullOrWhiteSpace(installerUrl))
         {
-            return await DownloadAndLaunchInstallerAsync(installerUrl, progress, cancellationToken)
+            return await DownloadAndLaunchInstallerAsync(
+                    installerUrl,
+                    expectedVersion ?? AppVersion.Version,
+                    packageSha256,
+                    signature,
+                    progress,
+                    cancellationToken)
                 .ConfigureAwait(false);
         }
 
@@ -212,6 +218,7 @@ public sealed class AppUpdateService : IAppUpdateService
         var tempRoot = IoPath.Combine(IoPath.GetTempPath(), "Detour", "updates", Guid.NewGuid().ToString("N"));
         var zipPath = IoPath.Combine(tempRoot, "package.zip");
         var stagingDir = IoPath.Combine(tempRoot, "staging");
+        var launched = false;
 
         try
         {
@@ -281,12 +288,21 @@ public sealed class AppUpdateService : IAppUpdateService
 
             progress?.Report(95);
             AppUpdateApplier.Launch(payloadDir, targetDir, Environment.ProcessId, expectedVersion);
+            launched = true;
 
             return new UpdateDownloadResult(true, AppCopy.Update.ApplyComplete);
         }
         catch (Exception ex)
         {
             return new UpdateDownloadResult(false, string.Format(AppCopy.Update.ApplyFailed, ex.Message));
+        }
+        finally
+        {
+            // The update script copies from the staging folder; a failed attempt leaves nothing behind.
+            if (!launched)
+            {
+                TryDeleteDirectory(tempRoot);
+            }
         }
     }
 
@@ -310,9 +326,14 @@ public sealed class AppUpdateService : IAppUpdateService
 
     private async Task<UpdateDownloadResult> DownloadAndLaunchInstallerAsync(
         string downloadUrl,
+        string expectedVersion,
+        string? packageSha256,
+        string? signature,
         IProgress<int>? progress = null,
         CancellationToken cancellationToken = default)
     {
+        var tempRoot = IoPath.Combine(IoPath.GetTempPath(), "Detour", "updates", Guid.NewGuid().ToString("N"));
+        var launched = false;
         try
         {
             if (!UpdatePackageVerifier.IsAllowedDownloadUrl(downloadUrl, ServerConstants.UpdateServerOrigin))
@@ -321,19 +342,41 @@ public sealed class AppUpdateService : IAppUpdateService
                     string.Format(AppCopy.Update.DownloadFailed, "downloadUrl host is not allowlisted."));
             }
 
-            var tempRoot = IoPath.Combine(IoPath.GetTempPath(), "Detour", "updates", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(tempRoot);
             var targetPath = IoPath.Combine(tempRoot, "Detour-setup.exe");
 
             await DownloadFileAsync(downloadUrl, targetPath, progress, cancellationToken, 100)
                 .ConfigureAwait(false);
 
+            // The installer is run only with the manifest's hash and a signature of this key, as a package is.
+            var installerBytes = await File.ReadAllBytesAsync(targetPath, cancellationToken).ConfigureAwait(false);
+            if (!UpdatePackageVerifier.TryVerifyPackage(
+                    installerBytes,
+                    expectedVersion,
+                    downloadUrl,
+                    packageSha256 ?? string.Empty,
+                    signature ?? string.Empty,
+                    UpdateSigningPublicKey.Pem,
+                    out var verifyError))
+            {
+                return new UpdateDownloadResult(false,
+                    string.Format(AppCopy.Update.DownloadFailed, verifyError ?? "Integrity check failed."));
+            }
+
             AppUpdateApplier.LaunchInstaller(targetPath, Environment.ProcessId);
+            launched = true;
             return new UpdateDownloadResult(true, AppCopy.Update.DownloadComplete);
         }
         catch (Exception ex)
         {
             return new UpdateDownloadResult(false, string.Format(AppCopy.Update.DownloadFailed, ex.Message));
+        }
+        finally
+        {
+            if (!launched)
+            {
+                TryDeleteDirectory(tempRoot);
+            }
         }
     }
 
@@ -465,8 +508,8 @@ public sealed class AppUpdateService : IAppUpdateService
             }
 
             if (!string.Equals(
-                    AppVersion.Version,
-                    pending.ExpectedVersion,
+                    NormalizeVersion(AppVersion.Version),
+                    NormalizeVersion(pending.ExpectedVersion),
                     StringComparison.OrdinalIgnoreCase))
             {
                 return;

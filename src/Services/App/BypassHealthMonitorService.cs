@@ -19,7 +19,9 @@ public sealed class BypassHealthMonitorService : IBypassHealthMonitorService, ID
     private readonly IEventHistoryService _eventHistoryService;
     private readonly ITrialUsageService _trialUsage;
 
+    private readonly object _timerLock = new();
     private System.Threading.Timer? _timer;
+    private bool _isStarted;
     private int _isChecking;
 
     public BypassHealthMonitorService(
@@ -50,13 +52,18 @@ public sealed class BypassHealthMonitorService : IBypassHealthMonitorService, ID
 
     public void Start()
     {
+        _isStarted = true;
         ScheduleNext(TimeSpan.FromMinutes(1));
     }
 
     public void Stop()
     {
-        _timer?.Dispose();
-        _timer = null;
+        lock (_timerLock)
+        {
+            _isStarted = false;
+            _timer?.Dispose();
+            _timer = null;
+        }
     }
 
     public void Dispose()
@@ -64,14 +71,25 @@ public sealed class BypassHealthMonitorService : IBypassHealthMonitorService, ID
         Stop();
     }
 
+    /// <summary>
+    /// A pass that ends after Stop or Dispose schedules nothing, so the monitor stays stopped.
+    /// </summary>
     private void ScheduleNext(TimeSpan delay)
     {
-        _timer?.Dispose();
-        _timer = new System.Threading.Timer(
-            _ => _ = RunCheckAsync(),
-            state: null,
-            dueTime: delay,
-            period: System.Threading.Timeout.InfiniteTimeSpan);
+        lock (_timerLock)
+        {
+            if (!_isStarted)
+            {
+                return;
+            }
+
+            _timer?.Dispose();
+            _timer = new System.Threading.Timer(
+                _ => _ = RunCheckAsync(),
+                state: null,
+                dueTime: delay,
+                period: System.Threading.Timeout.InfiniteTimeSpan);
+        }
     }
 
     private async Task RunCheckAsync()
@@ -156,7 +174,8 @@ public sealed class BypassHealthMonitorService : IBypassHealthMonitorService, ID
                 return;
             }
 
-            var currentId = settings.LastStrategyId ?? settings.FavoriteStrategyId ?? string.Empty;
+            var lastStrategyId = settings.LastStrategyId;
+            var currentId = lastStrategyId ?? settings.FavoriteStrategyId ?? string.Empty;
             BypassStrategy? strategy = null;
 
             if (settings.EnableAdaptiveStrategy)
@@ -192,9 +211,23 @@ public sealed class BypassHealthMonitorService : IBypassHealthMonitorService, ID
                 return;
             }
 
-            await _runnerService.StopBypassAsync(cts.Token);
-            await Task.Delay(1500, cts.Token);
-            await _runnerService.StartBypassAsync(strategy, cts.Token);
+            // The restart gets its own two minutes, whatever the check above took of them.
+            cts.CancelAfter(TimeSpan.FromMinutes(2));
+            try
+            {
+                await _runnerService.StopBypassAsync(cts.Token);
+                await Task.Delay(1500, cts.Token);
+                await _runnerService.StartBypassAsync(strategy, cts.Token);
+            }
+            catch (Exception ex)
+            {
+                // The bypass is down now: the user is told, and the saved strategy stays the one that ran.
+                _settingsService.Update((AppSettings s) => s.LastStrategyId = lastStrategyId);
+                var failedMessage = string.Format(AppCopy.Bypass.AutoRestartFailed, ex.Message);
+                _smartNotifications.NotifyAlways("Detour", failedMessage, AppNotificationKind.Error);
+                _eventHistoryService.Add(AppCopy.Events.CategoryMonitor, failedMessage);
+                return;
+            }
 
             var switchedStrategy = settings.EnableAdaptiveStrategy
                 && !strategy.Id.Equals(currentId, StringComparison.OrdinalIgnoreCase);

@@ -17,7 +17,9 @@ public sealed class BypassScheduleService : IBypassScheduleService, IDisposable
     private readonly IZapretStrategyService _strategyService;
     private readonly ITrayIconService _trayIconService;
     private readonly IEventHistoryService _eventHistoryService;
+    private readonly object _timerLock = new();
     private Timer? _timer;
+    private bool _isStarted;
     /// <summary>
     /// Kept only in memory, so each action fires at most once per calendar day for the life of this
     /// instance.
@@ -46,13 +48,18 @@ public sealed class BypassScheduleService : IBypassScheduleService, IDisposable
     public void Start()
     {
         // The first check runs 30 seconds after Start, then once a minute.
+        _isStarted = true;
         ScheduleNext(TimeSpan.FromSeconds(30));
     }
 
     public void Stop()
     {
-        _timer?.Dispose();
-        _timer = null;
+        lock (_timerLock)
+        {
+            _isStarted = false;
+            _timer?.Dispose();
+            _timer = null;
+        }
     }
 
     public void Dispose()
@@ -62,11 +69,20 @@ public sealed class BypassScheduleService : IBypassScheduleService, IDisposable
 
     private void ScheduleNext(TimeSpan delay)
     {
-        _timer?.Dispose();
-        // One-shot timer with an infinite period: each tick re-arms it in its finally block, so
-        // ticks never overlap. The returned task is discarded; TickAsync catches its own
-        // exceptions.
-        _timer = new Timer(_ => _ = TickAsync(), null, delay, Timeout.InfiniteTimeSpan);
+        lock (_timerLock)
+        {
+            // A tick that ends after Stop or Dispose re-arms nothing.
+            if (!_isStarted)
+            {
+                return;
+            }
+
+            _timer?.Dispose();
+            // One-shot timer with an infinite period: each tick re-arms it in its finally block, so
+            // ticks never overlap. The returned task is discarded; TickAsync catches its own
+            // exceptions.
+            _timer = new Timer(_ => _ = TickAsync(), null, delay, Timeout.InfiniteTimeSpan);
+        }
     }
 
     private async Task TickAsync()
@@ -125,7 +141,9 @@ public sealed class BypassScheduleService : IBypassScheduleService, IDisposable
         }
         finally
         {
-            ScheduleNext(TimeSpan.FromMinutes(1));
+            // Re-armed for the start of the next minute, so the small delay each tick adds never
+            // carries a tick past a whole minute.
+            ScheduleNext(TimeSpan.FromSeconds(60 - DateTime.Now.Second));
         }
     }
 

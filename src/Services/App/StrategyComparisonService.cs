@@ -17,11 +17,12 @@ public sealed class StrategyComparisonService : IStrategyComparisonService
     }
 
     /// <summary>
-    /// Returns the newest entries first by TestedAtUtc, at most MaxEntries of them.
+    /// Returns the newest entries first by TestedAtUtc, at most MaxEntries of them; none when
+    /// older settings lack the list.
     /// </summary>
     public IReadOnlyList<StrategyComparisonEntry> GetEntries()
     {
-        return _settingsService.Get().StrategyComparisons
+        return (_settingsService.Get().StrategyComparisons ?? [])
             .OrderByDescending(e => e.TestedAtUtc)
             .Take(MaxEntries)
             .ToList();

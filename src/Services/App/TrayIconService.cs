@@ -244,6 +244,7 @@ public sealed class TrayIconService : ITrayIconService, IDisposable
 
         if (!string.IsNullOrWhiteSpace(settings.FavoriteStrategyId))
         {
+            order.RemoveAll(id => id.Equals(settings.FavoriteStrategyId, StringComparison.OrdinalIgnoreCase));
             order.Insert(0, settings.FavoriteStrategyId);
         }
 
@@ -503,7 +504,15 @@ public sealed class TrayIconService : ITrayIconService, IDisposable
         {
             try
             {
-                return new System.Drawing.Font(family, 13f, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Pixel);
+                // A family that isn't installed is replaced by a default one, not refused: the
+                // font's name tells.
+                var font = new System.Drawing.Font(family, 13f, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Pixel);
+                if (font.Name.Equals(family, StringComparison.OrdinalIgnoreCase))
+                {
+                    return font;
+                }
+
+                font.Dispose();
             }
             catch
             {

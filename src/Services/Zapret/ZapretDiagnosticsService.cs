@@ -219,9 +219,10 @@ public sealed class ZapretDiagnosticsService : IZapretDiagnosticsService
         try
         {
             var output = ProcessHelper.RunHiddenWithOutput("netsh", "interface tcp show global");
-            // "enabled" anywhere in the whole netsh output counts, not only on the timestamps
-            // line.
-            return output.Contains("enabled", StringComparison.OrdinalIgnoreCase)
+            // Only the timestamps line counts ("RFC 1323 Timestamps : enabled"); other settings on
+            // the table say "enabled" too.
+            var timestamps = output.Split('\n').FirstOrDefault(line => line.Contains("1323", StringComparison.Ordinal));
+            return timestamps?.Contains("enabled", StringComparison.OrdinalIgnoreCase) == true
                 ? new DiagnosticCheckResult(
                     "TCP timestamps",
                     "Включены.",
@@ -340,11 +341,13 @@ public sealed class ZapretDiagnosticsService : IZapretDiagnosticsService
     {
         // Matching is by substring on name or description. Short hints such as "wg", "tap" or
         // "tun" therefore match any adapter whose text merely contains those letters. Loopback is
-        // not excluded here, unlike in the IPv6 and DNS checks.
-        string[] vpnHints = ["wireguard", "wg", "tap", "tun", "openvpn", "nordlynx", "cisco", "pptp", "l2tp", "virtio", "vpn", "tunnel"];
+        // not excluded here, unlike in the IPv6 and DNS checks; Windows' own IPv6 transition
+        // tunnels (Teredo, ISATAP, 6to4) are, being of the tunnel type.
+        string[] vpnHints = ["wireguard", "wg", "tap", "tun", "openvpn", "nordlynx", "cisco", "pptp", "l2tp", "vpn", "tunnel"];
 
         var found = NetworkInterface.GetAllNetworkInterfaces()
             .Where(n => n.OperationalStatus == OperationalStatus.Up)
+            .Where(n => n.NetworkInterfaceType != NetworkInterfaceType.Tunnel)
             .Where(n => vpnHints.Any(h =>
                 n.Name.Contains(h, StringComparison.OrdinalIgnoreCase) ||
                 n.Description.Contains(h, StringComparison.OrdinalIgnoreCase)))

@@ -71,8 +71,11 @@ public sealed class HistoryTests
     public void ComparisonKeepsOneEntryPerStrategyNewestFirst()
     {
         using var data = new TestDataFolder();
+        // Older settings may hold no list at all.
+        File.WriteAllText(Path.Combine(data.Root, "settings.json"), """{"SettingsVersion":4,"StrategyComparisons":null}""");
         var comparison = new StrategyComparisonService(new AppSettingsService());
 
+        Assert.Empty(comparison.GetEntries());
         comparison.Record(Benchmark("general", ok: 2));
         Thread.Sleep(2);
         comparison.Record(Benchmark("alt", ok: 1));

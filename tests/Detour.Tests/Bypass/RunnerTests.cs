@@ -1,4 +1,5 @@
 using System.Reflection;
+using Detour.Core.Localization;
 using Detour.Models.Zapret;
 using Detour.Services.App;
 using Detour.Services.Zapret;
@@ -75,11 +76,51 @@ public sealed class RunnerTests
         Assert.True(await rig.Process.WaitForProcessAsync(TimeSpan.FromSeconds(10), CancellationToken.None));
 
         // With quota left a pass changes nothing; once the day is used up the same pass stops winws.
+        // A monitor stopped while that pass runs schedules no further pass.
         await (Task)runCheck.Invoke(monitor, null)!;
         Assert.True(rig.Process.IsManagedProcessRunning);
         license.AddTrialBypassSeconds(7200);
-        await (Task)runCheck.Invoke(monitor, null)!;
+        monitor.Start();
+        var pass = (Task)runCheck.Invoke(monitor, null)!;
+        monitor.Stop();
+        await pass;
 
         Assert.False(rig.Process.IsManagedProcessRunning);
+        Assert.Null(typeof(BypassHealthMonitorService).GetField("_timer", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(monitor));
+    }
+
+    [Fact]
+    public async Task MonitorRestartThatFailsIsToldAndKeepsTheStrategyThatRan()
+    {
+        using var rig = new BypassRig();
+        var events = new EventHistoryService();
+        var remote = new RemoteLicenseService();
+        var license = new LicenseService(new LicenseRevocationService(), remote, new LicenseSyncService(remote));
+        using var monitor = new BypassHealthMonitorService(
+            rig.Settings, rig.Status, rig.Process,
+            InterfaceStub.Create<IZapretConnectivityService>(_ => Task.FromResult(new QuickConnectivityResult([]))), rig.Runner,
+            rig.Strategies, InterfaceStub.Create<ISmartNotificationService>(), InterfaceStub.Create<IStabilityHistoryService>(),
+            new StrategyHistoryService(rig.Settings), events, new TrialUsageService(license));
+        var strategies = rig.Strategies.GetStrategies();
+        rig.Settings.Update(s =>
+        {
+            s.EnableHealthMonitor = true;
+            s.EnableAdaptiveStrategy = true;
+            s.LastStrategyId = strategies[0].Id;
+            s.FavoriteStrategyId = strategies[1].Id;
+        });
+        rig.Bootstrap.EnsureInitialized();
+        rig.InstallWinwsStandIn();
+        rig.Process.Start(rig.Arguments.Build(strategies[0]));
+        Assert.True(await rig.Process.WaitForProcessAsync(TimeSpan.FromSeconds(10), CancellationToken.None));
+
+        // Nothing answered, so the pass switches to the favourite: winws stops, and the start checks
+        // refuse the new one here.
+        await (Task)typeof(BypassHealthMonitorService).GetMethod("RunCheckAsync", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .Invoke(monitor, null)!;
+
+        Assert.False(rig.Process.IsManagedProcessRunning);
+        Assert.StartsWith(string.Format(AppCopy.Bypass.AutoRestartFailed, string.Empty), Assert.Single(events.GetRecent(10)).Message);
+        Assert.Equal(strategies[0].Id, rig.Settings.Get().LastStrategyId);
     }
 }

@@ -11,6 +11,11 @@ public sealed class DiagnosticsTests
     {
         using var rig = new ChecksRig();
         var rows = new List<DiagnosticCheckResult>();
+        // netsh's TCP table with timestamps off and another setting on.
+        var netsh = Path.Combine(rig.Bypass.Data.ConfigHome, "netsh");
+        File.WriteAllText(netsh, "#!/bin/sh\nprintf 'Receive-Side Scaling State : enabled\\r\\nRFC 1323 Timestamps : disabled\\r\\n'\n");
+        File.SetUnixFileMode(netsh, UnixFileMode.UserRead | UnixFileMode.UserExecute);
+        Environment.SetEnvironmentVariable("PATH", $"{rig.Bypass.Data.ConfigHome}:{Environment.GetEnvironmentVariable("PATH")}");
 
         var results = await rig.Diagnostics.RunChecksAsync(progress: new SyncProgress<DiagnosticCheckResult>(rows.Add));
 
@@ -23,6 +28,7 @@ public sealed class DiagnosticsTests
         Assert.Equal([.. local, .. rig.Connectivity.GetTargets().Select(t => "Доступ: " + t.Name)], rows.Select(r => r.Title));
         Assert.Equal(DiagnosticSeverity.Success, rows[0].Severity);
         Assert.Equal(DiagnosticSeverity.Error, rows[1].Severity);
+        Assert.Equal(DiagnosticSeverity.Warning, rows.Single(r => r.Title == "TCP timestamps").Severity);
         // Every site probe went to the closed loopback proxy, so none is reachable.
         Assert.All(rows.Skip(local.Length), r => Assert.Equal(DiagnosticSeverity.Error, r.Severity));
 

@@ -1,6 +1,8 @@
 using System.IO.Compression;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text.Json;
+using Detour.Core;
 using Detour.Core.Updates;
 using Detour.Services.App;
 using Detour.Tests.TestSupport;
@@ -41,6 +43,28 @@ public sealed class AppUpdateServiceTests
         Assert.False(result.Success);
         Assert.Contains("signature verification failed", result.Message);
         Assert.False(File.Exists(Path.Combine(data.Root, "pending-update.json")));
+
+        // With no package, the installer is held to the same hash and signature before it runs.
+        var installerUrl = server.BaseUrl + "/updates/Detour-setup.exe";
+        await File.WriteAllBytesAsync(Path.Combine(server.UpdatesFolder, "Detour-setup.exe"), package);
+        var installerSignature = Convert.ToBase64String(foreignKey.SignData(
+            UpdatePackageVerifier.BuildSignPayload("99.0.0", hash, installerUrl), HashAlgorithmName.SHA256, RSASignaturePadding.Pss));
+
+        var installer = await updates.DownloadAndApplyUpdateAsync(null, installerUrl, null, default, "99.0.0", hash, installerSignature);
+
+        Assert.False(installer.Success);
+        Assert.Contains("signature verification failed", installer.Message);
+        Assert.Contains("packageSha256/signature", (await updates.DownloadAndApplyUpdateAsync(null, installerUrl)).Message);
+    }
+
+    [Theory]
+    [InlineData("1.2", "1.2.0")]
+    [InlineData("v1.8.38+abc", "1.8.38")]
+    public void VersionsAreWrittenWithThreeParts(string informational, string version)
+    {
+        var normalize = typeof(AppVersion).GetMethod("NormalizeVersion", BindingFlags.NonPublic | BindingFlags.Static)!;
+
+        Assert.Equal(version, normalize.Invoke(null, [informational]));
     }
 
     private static byte[] BuildPackage()

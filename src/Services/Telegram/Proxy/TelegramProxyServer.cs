@@ -28,9 +28,6 @@ internal sealed class TelegramProxyServer
             return Task.CompletedTask;
         }
 
-        // Linked so that either the caller's token or StopAsync cancels the accept loop and every
-        // client handler.
-        _cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
         // A host that is not an IP literal binds to loopback rather than being resolved. "*" does
         // not parse as an address, so only the check below makes it bind all interfaces.
         var ep = IPAddress.TryParse(config.Host, out var ip)
@@ -44,6 +41,9 @@ internal sealed class TelegramProxyServer
         var listener = new TcpListener(ep);
         listener.Start();
         _listener = listener;
+        // Linked so that either the caller's token or StopAsync cancels the accept loop and every
+        // client handler. Made once the port is bound, so a failed start leaves none behind.
+        _cts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
         _log($"[Detour] Telegram-прокси слушает {config.Host}:{config.Port}");
         // Fire-and-forget; accept errors are logged inside the loop and never reach the caller.
         _ = AcceptLoopAsync(config, _cts.Token);
@@ -220,8 +220,10 @@ internal sealed class TelegramProxyServer
             await ProxyBridge.BridgeTcpAsync(clientStream, remoteStream, crypto, cancellationToken);
             return true;
         }
-        catch
+        catch (SocketException)
         {
+            // Only a DC that can't be reached is "not connected"; a relay that fails once connected
+            // reaches the client handler, which logs its error.
             return false;
         }
     }
