@@ -56,9 +56,10 @@ public static class ListBoxAutoScroll
         if ((bool)e.NewValue)
         {
             // AddValueChanged holds the list box strongly until RemoveValueChanged. Setting the
-            // property back to false releases it.
+            // property back to false releases it, and so does unloading until the next load.
             ItemsSourceDescriptor.AddValueChanged(listBox, OnItemsSourceChanged);
             listBox.Loaded += OnListBoxLoaded;
+            listBox.Unloaded += OnListBoxUnloaded;
             listBox.SizeChanged += OnListBoxSizeChanged;
             AttachAndScroll(listBox);
             return;
@@ -66,13 +67,25 @@ public static class ListBoxAutoScroll
 
         ItemsSourceDescriptor.RemoveValueChanged(listBox, OnItemsSourceChanged);
         listBox.Loaded -= OnListBoxLoaded;
+        listBox.Unloaded -= OnListBoxUnloaded;
         listBox.SizeChanged -= OnListBoxSizeChanged;
         Detach(listBox);
     }
 
     private static void OnListBoxLoaded(object sender, RoutedEventArgs e)
     {
-        ScrollToEnd((ListBox)sender);
+        var listBox = (ListBox)sender;
+        // Removed first, so a box enabled before its first load is not subscribed twice.
+        ItemsSourceDescriptor.RemoveValueChanged(listBox, OnItemsSourceChanged);
+        ItemsSourceDescriptor.AddValueChanged(listBox, OnItemsSourceChanged);
+        AttachAndScroll(listBox);
+    }
+
+    private static void OnListBoxUnloaded(object sender, RoutedEventArgs e)
+    {
+        var listBox = (ListBox)sender;
+        ItemsSourceDescriptor.RemoveValueChanged(listBox, OnItemsSourceChanged);
+        Detach(listBox);
     }
 
     private static void OnListBoxSizeChanged(object sender, SizeChangedEventArgs e)

@@ -11,9 +11,9 @@ namespace Detour.ViewModels.AutoPick;
 
 /// <summary>
 /// One grid row per tested strategy. The ping columns are preformatted text, and only IsBest
-/// changes after creation.
+/// changes after creation, which the grid is told of.
 /// </summary>
-public sealed class AutoPickResultRow
+public sealed partial class AutoPickResultRow : ObservableObject
 {
     public required string StrategyId { get; init; }
 
@@ -37,7 +37,8 @@ public sealed class AutoPickResultRow
 
     public bool MeetsRequirements { get; init; }
 
-    public bool IsBest { get; set; }
+    [ObservableProperty]
+    private bool _isBest;
 
     /// <summary>
     /// Projects a benchmark into display form, evaluating MeetsRequirements against the options
@@ -283,6 +284,8 @@ public sealed partial class AutoPickViewModel : ObservableObject, IDisposable
         }
         finally
         {
+            _operationCts?.Dispose();
+            _operationCts = null;
             IsRunning = false;
             CanCancelOperation = false;
             ProgressMessage = null;
@@ -295,7 +298,7 @@ public sealed partial class AutoPickViewModel : ObservableObject, IDisposable
     [RelayCommand]
     private void CancelOperation()
     {
-        // Does nothing before the first run.
+        // Does nothing while no run goes on.
         _operationCts?.Cancel();
     }
 
@@ -426,8 +429,9 @@ public sealed partial class AutoPickViewModel : ObservableObject, IDisposable
         OnPropertyChanged(nameof(ResultsHint));
         OnPropertyChanged(nameof(ResultsEmptyHint));
         // Rebuilding picks up the new labels. The new options start unselected, so any chosen
-        // scopes are reset.
+        // scopes are reset, and Start is re-queried for that.
         BuildScopeOptions();
+        StartCommand.NotifyCanExecuteChanged();
     }
 
     private void Notify(string message, AppNotificationKind kind = AppNotificationKind.Info)

@@ -60,7 +60,7 @@ public sealed partial class DiagnosticsViewModel : ObservableObject, IDisposable
     public string FlushDnsLabel => FeatureCopy.Network.FlushDns;
     public string KnowledgeTitle => FeatureCopy.Errors.GuideTitle;
 
-    [ObservableProperty] private bool _isRunning;
+    [ObservableProperty, NotifyCanExecuteChangedFor(nameof(RunCommand), nameof(ExportSupportBundleCommand))] private bool _isRunning;
     [ObservableProperty] private bool _hasResults;
     [ObservableProperty] private string? _runProgress;
     [ObservableProperty, NotifyCanExecuteChangedFor(nameof(CancelOperationCommand))] private bool _canCancelOperation;
@@ -111,8 +111,7 @@ public sealed partial class DiagnosticsViewModel : ObservableObject, IDisposable
             CanCancelOperation = false;
             IsRunning = false;
             RunProgress = null;
-            // CanRun reads IsRunning, but nothing ties that property to the command, so the Run
-            // and Cancel buttons only re-query their state here.
+            // The Run and Cancel buttons are re-queried once the run has ended.
             RunCommand.NotifyCanExecuteChanged();
             CancelOperationCommand.NotifyCanExecuteChanged();
         }
@@ -194,12 +193,22 @@ public sealed partial class DiagnosticsViewModel : ObservableObject, IDisposable
         }
 
         // Encoding.UTF8 writes a byte-order mark, and an existing file at this path is
-        // overwritten.
-        File.WriteAllText(dialog.FileName, BuildReportText(), Encoding.UTF8);
-        Notify(string.Format(AppCopy.Diagnostics.ReportSaved, dialog.FileName), AppNotificationKind.Success);
+        // overwritten. A file that can't be written (read-only, locked) is reported, not thrown.
+        try
+        {
+            File.WriteAllText(dialog.FileName, BuildReportText(), Encoding.UTF8);
+            Notify(string.Format(AppCopy.Diagnostics.ReportSaved, dialog.FileName), AppNotificationKind.Success);
+        }
+        catch (Exception ex)
+        {
+            Notify(ex.Message, AppNotificationKind.Error);
+        }
     }
 
-    [RelayCommand]
+    /// <summary>
+    /// Shares IsRunning with a diagnostics run, so neither starts while the other goes on.
+    /// </summary>
+    [RelayCommand(CanExecute = nameof(CanRun))]
     private async Task ExportSupportBundleAsync()
     {
         try

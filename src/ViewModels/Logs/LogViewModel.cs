@@ -136,9 +136,17 @@ public sealed partial class LogViewModel : ObservableObject, IDisposable
             return;
         }
 
-        // Encoding.UTF8 makes WriteAllText emit a byte order mark.
-        File.WriteAllText(dialog.FileName, text, Encoding.UTF8);
-        Notify(string.Format(AppCopy.Logs.Saved, dialog.FileName), AppNotificationKind.Success);
+        // Encoding.UTF8 makes WriteAllText emit a byte order mark. A file that can't be written
+        // (read-only, locked) is reported, not thrown.
+        try
+        {
+            File.WriteAllText(dialog.FileName, text, Encoding.UTF8);
+            Notify(string.Format(AppCopy.Logs.Saved, dialog.FileName), AppNotificationKind.Success);
+        }
+        catch (Exception ex)
+        {
+            Notify(ex.Message, AppNotificationKind.Error);
+        }
     }
 
     private void Notify(string message, AppNotificationKind kind)

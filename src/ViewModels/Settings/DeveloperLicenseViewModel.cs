@@ -191,8 +191,8 @@ public sealed partial class DeveloperLicenseViewModel : ObservableObject
     /// </summary>
     public bool HasBulkSelection => BulkSelectedCount >= 2;
     /// <summary>
-    /// With no selected row, this getter goes through TryResolveActionTargetMachineId. For an empty
-    /// or unparseable typed ID that writes StatusMessage, and so raises a tray notification.
+    /// With no selected row, this getter reads the typed ID without touching StatusMessage, so a
+    /// binding that reads it raises no tray notification.
     /// </summary>
     public bool CanExtendSubscription => ResolveExtendTargetUser()?.HasLicense == true;
     public bool HasActionTarget => SelectedUser is not null || MachineFingerprint.TryParseDisplayId(GenerateTargetMachineId, out _);
@@ -673,11 +673,15 @@ public sealed partial class DeveloperLicenseViewModel : ObservableObject
             return SelectedUser;
         }
 
-        if (!TryResolveActionTargetMachineId(out var machineId))
+        // Parsed here rather than through TryResolveActionTargetMachineId, which writes
+        // StatusMessage: the CanExtendSubscription getter comes this way. ExtendDaysAsync has
+        // already reported a bad ID.
+        if (!MachineFingerprint.TryParseDisplayId(GenerateTargetMachineId, out var parsedHash))
         {
             return null;
         }
 
+        var machineId = MachineFingerprint.FormatHash(parsedHash);
         // Searches _allUsers, not the filtered Users, so a typed ID can be extended even when its
         // row is hidden by the filter or search.
         return _allUsers.FirstOrDefault(u => string.Equals(u.MachineId, machineId, StringComparison.OrdinalIgnoreCase));

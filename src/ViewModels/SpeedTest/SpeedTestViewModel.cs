@@ -122,6 +122,8 @@ public sealed partial class SpeedTestViewModel : ObservableObject, IDisposable
         }
         finally
         {
+            _operationCts?.Dispose();
+            _operationCts = null;
             IsRunning = false;
             CanCancelOperation = false;
             ProgressMessage = null;

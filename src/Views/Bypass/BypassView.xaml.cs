@@ -10,6 +10,7 @@ public partial class BypassView : UserControl
     {
         InitializeComponent();
         Loaded += OnLoaded;
+        Unloaded += OnUnloaded;
     }
 
     private void OnLoaded(object sender, RoutedEventArgs e)
@@ -22,6 +23,17 @@ public partial class BypassView : UserControl
         viewModel.PropertyChanged += OnViewModelPropertyChanged;
         ApplyComparisonHeaders(viewModel);
         viewModel.OnViewActivated();
+    }
+
+    /// <summary>
+    /// The view model outlives the view, so the handler goes with the view; the next load adds it again.
+    /// </summary>
+    private void OnUnloaded(object sender, RoutedEventArgs e)
+    {
+        if (DataContext is BypassViewModel viewModel)
+        {
+            viewModel.PropertyChanged -= OnViewModelPropertyChanged;
+        }
     }
 
     private void OnViewModelPropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
