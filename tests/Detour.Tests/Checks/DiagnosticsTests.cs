@@ -14,7 +14,9 @@ public sealed class DiagnosticsTests
         // netsh's TCP table with timestamps off and another setting on.
         var netsh = Path.Combine(rig.Bypass.Data.ConfigHome, "netsh");
         File.WriteAllText(netsh, "#!/bin/sh\nprintf 'Receive-Side Scaling State : enabled\\r\\nRFC 1323 Timestamps : disabled\\r\\n'\n");
+#pragma warning disable CA1416 // The tests run on Linux, where the stand-in must be executable.
         File.SetUnixFileMode(netsh, UnixFileMode.UserRead | UnixFileMode.UserExecute);
+#pragma warning restore CA1416
         Environment.SetEnvironmentVariable("PATH", $"{rig.Bypass.Data.ConfigHome}:{Environment.GetEnvironmentVariable("PATH")}");
 
         var results = await rig.Diagnostics.RunChecksAsync(progress: new SyncProgress<DiagnosticCheckResult>(rows.Add));
