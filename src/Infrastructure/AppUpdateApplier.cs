@@ -57,11 +57,11 @@ public static class AppUpdateApplier
     /// </summary>
     public static void LaunchInstaller(string installerPath, int waitPid)
     {
-        string script = Path.Combine(
+        string scriptPath = Path.Combine(
             Path.GetTempPath(),
             "Detour",
             $"run-installer-{Guid.NewGuid():N}.cmd");
-        Directory.CreateDirectory(Path.GetDirectoryName(script)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(scriptPath)!);
 
         string content = $"""
             @echo off
@@ -73,9 +73,9 @@ public static class AppUpdateApplier
             start "" "{installerPath}"
             del "%~f0"
             """;
-        File.WriteAllText(script, content);
+        File.WriteAllText(scriptPath, content);
 
-        ProcessStartInfo startInfo = new(script)
+        ProcessStartInfo startInfo = new(scriptPath)
         {
             UseShellExecute = true,
             WindowStyle = ProcessWindowStyle.Hidden,

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Threading;
-using Detour.Services.App;
 using Detour.ViewModels.Shell;
 using WinFormsNotifyIcon = System.Windows.Forms.NotifyIcon;
 

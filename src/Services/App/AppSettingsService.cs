@@ -20,8 +20,7 @@ public sealed class AppSettingsService : IAppSettingsService
 
     public AppSettingsService()
     {
-        var root = AppDataPaths.Root;
-        _settingsPath = Path.Combine(root, "settings.json");
+        _settingsPath = Path.Combine(AppDataPaths.Root, "settings.json");
     }
 
     public AppSettings Get()

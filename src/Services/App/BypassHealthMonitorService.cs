@@ -185,7 +185,7 @@ public sealed class BypassHealthMonitorService : IBypassHealthMonitorService, ID
                 if (strategy is not null
                     && !strategy.Id.Equals(currentId, StringComparison.OrdinalIgnoreCase))
                 {
-                    _settingsService.Update((AppSettings s) =>
+                    _settingsService.Update(s =>
                     {
                         s.LastStrategyId = strategy.Id;
                     });
@@ -222,7 +222,7 @@ public sealed class BypassHealthMonitorService : IBypassHealthMonitorService, ID
             catch (Exception ex)
             {
                 // The bypass is down now: the user is told, and the saved strategy stays the one that ran.
-                _settingsService.Update((AppSettings s) => s.LastStrategyId = lastStrategyId);
+                _settingsService.Update(s => s.LastStrategyId = lastStrategyId);
                 var failedMessage = string.Format(AppCopy.Bypass.AutoRestartFailed, ex.Message);
                 _smartNotifications.NotifyAlways("Detour", failedMessage, AppNotificationKind.Error);
                 _eventHistoryService.Add(AppCopy.Events.CategoryMonitor, failedMessage);

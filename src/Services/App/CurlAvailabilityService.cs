@@ -3,7 +3,7 @@ using System.IO;
 namespace Detour.Services.App;
 
 /// <summary>
-/// Проверка наличия curl.exe с кэшированием пути (v1.8.38).
+/// Проверка наличия curl.exe с кэшированием пути.
 /// Отрицательный результат кэшируется коротко, чтобы подхватить установку curl без вечного кэша.
 /// </summary>
 public sealed class CurlAvailabilityService : ICurlAvailabilityService

@@ -268,10 +268,9 @@ public sealed class TrayIconService : ITrayIconService, IDisposable
 
         foreach (var strategy in candidates)
         {
-            var current = strategy;
-            submenu.Add(new TrayMenuEntry(current.DisplayName, () =>
+            submenu.Add(new TrayMenuEntry(strategy.DisplayName, () =>
             {
-                _ = StartBypassWithStrategyAsync(current);
+                _ = StartBypassWithStrategyAsync(strategy);
             }));
         }
 

@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
-using Detour.Services.Telegram.Proxy;
 
 namespace Detour.Services.Telegram.Proxy;
 
