@@ -1,3 +1,4 @@
+using Detour.Core.Zapret;
 
 namespace Detour.Core.Localization;
 
@@ -267,13 +268,13 @@ public static class AppCopy
         /// </summary>
         public static string GetTagLabel(string tag) => tag switch
         {
-            "discord" => TagDiscord,
-            "youtube" => TagYoutube,
-            "gaming" => TagGaming,
-            "alt" => TagAlt,
-            "mgts" => TagMgts,
-            "general" => TagGeneral,
-            "voice" => TagVoice,
+            StrategyTagHelper.Discord => TagDiscord,
+            StrategyTagHelper.Youtube => TagYoutube,
+            StrategyTagHelper.Gaming => TagGaming,
+            StrategyTagHelper.Alt => TagAlt,
+            StrategyTagHelper.Mgts => TagMgts,
+            StrategyTagHelper.General => TagGeneral,
+            StrategyTagHelper.Voice => TagVoice,
             _ => TagAll
         };
     }

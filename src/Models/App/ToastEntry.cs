@@ -1,3 +1,4 @@
+using Detour.Core.Ui;
 using Detour.Services.App;
 
 namespace Detour.Models.App;
@@ -22,10 +23,10 @@ public sealed class ToastEntry
         // Any kind not listed, including one added later, gets the last glyph.
         var icon = kind switch
         {
-            AppNotificationKind.Success => "\uE73E",
-            AppNotificationKind.Warning => "\uE7BA",
-            AppNotificationKind.Error => "\uE783",
-            _ => "\uE946"
+            AppNotificationKind.Success => AppIcons.Success,
+            AppNotificationKind.Warning => AppIcons.Warning,
+            AppNotificationKind.Error => AppIcons.Error,
+            _ => AppIcons.Info
         };
 
         return new ToastEntry

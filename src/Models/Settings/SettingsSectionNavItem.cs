@@ -1,4 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
+using Detour.Core.Ui;
 
 namespace Detour.Models.Settings;
 
@@ -8,7 +9,7 @@ public sealed partial class SettingsSectionNavItem : ObservableObject
 
     public required string Title { get; init; }
 
-    public string Icon { get; init; } = "\xE946";
+    public string Icon { get; init; } = AppIcons.Info;
 
     /// <summary>
     /// Generates an observable IsSelected; Id, Title and Icon stay fixed after creation.

@@ -291,9 +291,9 @@ public sealed class AppSettingsService : IAppSettingsService
         }
 
         // The version is bumped last so every block above sees the version that was loaded.
-        if (settings.SettingsVersion < 6)
+        if (settings.SettingsVersion < CurrentSettingsVersion)
         {
-            settings.SettingsVersion = 6;
+            settings.SettingsVersion = CurrentSettingsVersion;
             changed = true;
         }
 

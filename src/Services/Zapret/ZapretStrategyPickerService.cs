@@ -245,10 +245,10 @@ public sealed class ZapretStrategyPickerService : IZapretStrategyPickerService
             }
 
             var elapsed = DateTime.UtcNow - startedAt;
-            // Same 2 s warmup as StandardWarmup. This test uses the standard targets, not the
-            // auto-pick options.
-            if (elapsed < TimeSpan.FromSeconds(2))
-                await Task.Delay(TimeSpan.FromSeconds(2) - elapsed, cancellationToken);
+            // The standard warmup: this test uses the standard targets, not the auto-pick
+            // options.
+            if (elapsed < StandardWarmup)
+                await Task.Delay(StandardWarmup - elapsed, cancellationToken);
 
             progress?.Report("Проверка доступности...");
             var score = await _connectivityService.RunScoredStandardTestsAsync(cancellationToken);

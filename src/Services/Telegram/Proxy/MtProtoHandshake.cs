@@ -15,7 +15,7 @@ internal static class MtProtoHandshake
     // First words a relay init must not start with, read little-endian: "HEAD", "POST", "GET ",
     // "OPTI", the intermediate tags and a TLS record header.
     private static readonly uint[] ReservedFirstWords =
-        [0x44414548, 0x54534F50, 0x20544547, 0x4954504F, 0xEEEEEEEE, 0xDDDDDDDD, 0x02010316];
+        [0x44414548, 0x54534F50, 0x20544547, 0x4954504F, MtProtoConstants.Intermediate, MtProtoConstants.PaddedIntermediate, 0x02010316];
 
     /// <summary>Null when the init was not made with this secret.</summary>
     public static MtProtoHandshakeResult? TryParse(byte[] init, byte[] secret)
