@@ -3,6 +3,7 @@ using System.Linq;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Detour.Core;
+using Detour.Core.Ui;
 using Detour.ViewModels.Navigation;
 using Microsoft.Extensions.DependencyInjection;
 using Detour.Infrastructure.Navigation;
@@ -274,17 +275,17 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         }
 
         NavigationItems.Clear();
-        AddNavItem(CreateNavItem("home", AppCopy.Nav.Home, "\uE80F", selectedId));
-        AddNavItem(CreateNavItem("fixes", AppCopy.Nav.Bypass, "\uE72E", selectedId));
-        AddNavItem(CreateNavItem("autopick", AppCopy.Nav.AutoPick, "\uE734", selectedId));
-        AddNavItem(CreateNavItem("telegram", AppCopy.Nav.Telegram, "\uE724", selectedId));
-        AddNavItem(CreateNavItem("diagnostics", AppCopy.Nav.Diagnostics, "\uE9D9", selectedId));
-        AddNavItem(CreateNavItem("logs", AppCopy.Nav.Logs, "\uE8A5", selectedId));
+        AddNavItem(CreateNavItem("home", AppCopy.Nav.Home, AppIcons.Home, selectedId));
+        AddNavItem(CreateNavItem("fixes", AppCopy.Nav.Bypass, AppIcons.Bypass, selectedId));
+        AddNavItem(CreateNavItem("autopick", AppCopy.Nav.AutoPick, AppIcons.AutoPick, selectedId));
+        AddNavItem(CreateNavItem("telegram", AppCopy.Nav.Telegram, AppIcons.Telegram, selectedId));
+        AddNavItem(CreateNavItem("diagnostics", AppCopy.Nav.Diagnostics, AppIcons.Diagnostics, selectedId));
+        AddNavItem(CreateNavItem("logs", AppCopy.Nav.Logs, AppIcons.Logs, selectedId));
         if (showDeveloper)
         {
-            AddNavItem(CreateNavItem("developer", AppCopy.Nav.Developer, "\uE943", selectedId));
+            AddNavItem(CreateNavItem("developer", AppCopy.Nav.Developer, AppIcons.Developer, selectedId));
         }
-        SettingsNavigationItem = CreateNavItem("settings", AppCopy.Nav.Settings, "\uE713", selectedId);
+        SettingsNavigationItem = CreateNavItem("settings", AppCopy.Nav.Settings, AppIcons.Settings, selectedId);
     }
 
     private void AddNavItem(NavigationItemViewModel item)

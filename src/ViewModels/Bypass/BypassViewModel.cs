@@ -54,7 +54,7 @@ public sealed partial class BypassViewModel : ObservableObject, IDisposable
     private string _strategySearchText = string.Empty;
 
     [ObservableProperty]
-    private string _selectedStrategyTag = "all";
+    private string _selectedStrategyTag = StrategyTagHelper.All;
 
     [ObservableProperty]
     private ProviderProfile? _selectedProvider;

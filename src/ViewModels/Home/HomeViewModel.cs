@@ -6,6 +6,7 @@ using System.Windows.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Detour.Core.Localization;
+using Detour.Core.Ui;
 using Detour.Infrastructure.Navigation;
 using Detour.Models.App;
 using Detour.Models.Home;
@@ -734,11 +735,11 @@ public sealed partial class HomeViewModel : ObservableObject, IDisposable
     {
         SupportedServices.Clear();
         SupportedServices.Add(CreateServiceChip(
-            AppCopy.Home.ServiceDiscord, "\uE8D4", 88, 101, 242));
+            AppCopy.Home.ServiceDiscord, AppIcons.Discord, 88, 101, 242));
         SupportedServices.Add(CreateServiceChip(
-            AppCopy.Home.ServiceYoutube, "\uE714", 255, 59, 48));
+            AppCopy.Home.ServiceYoutube, AppIcons.Youtube, 255, 59, 48));
         SupportedServices.Add(CreateServiceChip(
-            AppCopy.Home.ServiceTelegram, "\uE724", 56, 168, 237));
+            AppCopy.Home.ServiceTelegram, AppIcons.TelegramService, 56, 168, 237));
     }
 
     /// <summary>

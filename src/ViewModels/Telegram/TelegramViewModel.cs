@@ -42,7 +42,7 @@ public sealed partial class TelegramViewModel : ObservableObject, IDisposable
     private string _serverText = "127.0.0.1";
 
     [ObservableProperty]
-    private int _port = 1443;
+    private int _port = TelegramProxyLinkService.DefaultPort;
 
     [ObservableProperty]
     private string _secretText = string.Empty;
