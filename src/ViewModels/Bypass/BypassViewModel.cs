@@ -252,9 +252,8 @@ public sealed partial class BypassViewModel : ObservableObject, IDisposable
             if (_pendingRunningStrategy is { } pending
                 && !pending.Id.Equals(_runningStrategyId, StringComparison.OrdinalIgnoreCase))
             {
-                var next = _pendingRunningStrategy;
                 _pendingRunningStrategy = null;
-                await ApplyStrategyChangeWhileRunningAsync(next);
+                await ApplyStrategyChangeWhileRunningAsync(pending);
             }
             else
             {

@@ -176,18 +176,18 @@ public sealed partial class StabilityDetailViewModel : ObservableObject
         };
     }
 
-    private static int? ResolveAverageLatency(Models.App.StabilitySample sample)
+    private static int? ResolveAverageLatency(StabilitySample sample)
     {
         // A latency of zero or below counts as no measurement. For example, Discord 80 and YouTube
         // 0 average to 80, and two missing values give null.
-        var samples = new[] { sample.DiscordLatencyMs, sample.YouTubeLatencyMs }
+        var latencies = new[] { sample.DiscordLatencyMs, sample.YouTubeLatencyMs }
             .Where(v => v is > 0)
             .Select(v => v!.Value)
             .ToList();
 
-        return samples.Count == 0
+        return latencies.Count == 0
             ? null
-            : (int)Math.Round(samples.Average());
+            : (int)Math.Round(latencies.Average());
     }
 
     private static double ComputeChartBarHeight(int score, int? averageLatencyMs)

@@ -341,7 +341,7 @@ public sealed partial class DeveloperLicenseViewModel : ObservableObject
     }
 
     [RelayCommand]
-    private async Task RefreshUsersCommand()
+    private async Task RefreshAsync()
     {
         await RefreshUsersAsync();
         await RefreshServerStatsAsync();

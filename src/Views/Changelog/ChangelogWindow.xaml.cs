@@ -20,11 +20,9 @@ public partial class ChangelogWindow
     /// </summary>
     public void Initialize(IServiceProvider services)
     {
-        var viewModel = new ChangelogViewModel(
+        DataContext = new ChangelogViewModel(
             services.GetRequiredService<Services.App.IChangelogService>(),
             services.GetRequiredService<Services.App.ILocalizationService>(),
             this);
-
-        DataContext = viewModel;
     }
 }
